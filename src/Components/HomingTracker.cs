@@ -129,7 +129,7 @@ namespace ShadowTheHedgehog.Components
                 var currentState = bodyState.state.GetType();
                 // Targeting is cleared during boost, death and transformation states.
                 if (typeof(Boost).IsAssignableFrom(currentState) 
-                    || currentState == typeof(Death)
+                    || currentState == typeof(ShadowDeath)
                     || typeof(TransformationBase).IsAssignableFrom(currentState))
                 {
                     SetIndicatorTarget(null);

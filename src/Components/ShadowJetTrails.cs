@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using RoR2;
 using ShadowTheHedgehog.Modules;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using RoR2;
 using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using RoR2.Orbs;
 using UnityEngine.Networking;
 using ShadowTheHedgehog.Modules;
 using Assets = ShadowTheHedgehog.Modules.Assets;

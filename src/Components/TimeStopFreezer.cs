@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using RoR2;
-using RoR2.Networking;
 using ShadowTheHedgehog.Modules;
 using UnityEngine;
 using UnityEngine.Networking;

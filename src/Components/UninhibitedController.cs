@@ -1,5 +1,4 @@
 using EntityStates;
-using HedgehogUtils;
 using HedgehogUtils.Forms;
 using R2API.Networking;
 using RoR2;
@@ -81,7 +80,7 @@ namespace ShadowTheHedgehog.Components
 		{
 			if (!form)
 				form = GetComponent<FormComponent>();
-			return form && form.activeForm == SuperForm.SuperFormDef.superFormDef;
+			return form && form.activeForm == HedgehogUtils.Forms.SuperForm.SuperFormDef.superFormDef;
 		}
 
 		private void FixedUpdate()

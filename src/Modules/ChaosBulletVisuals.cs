@@ -18,7 +18,7 @@ namespace ShadowTheHedgehog.Modules
         internal static bool Ready =>
             ChaosSpearVisuals.yellowGlowMaterial && ChaosSpearVisuals.yellowBeamMaterial;
 
-        internal static GameObject CreateTracer(string name, float headScale, float speed, bool light)
+        internal static GameObject CreateTracer(string name, float headScale, float speed, bool light = false)
         {
             if (!Ready)
                 return null;

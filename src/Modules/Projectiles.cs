@@ -281,7 +281,7 @@ namespace ShadowTheHedgehog.Modules {
 		static void ApplyGhostMesh(GameObject ghost, string resource) {
 			if (!ghost) return;
 			try {
-				using (var stream = ShadowTheHedgehog.ShadowModel.Resource(resource))
+				using (var stream = ShadowModel.Resource(resource))
 				using (var reader = new System.IO.BinaryReader(stream)) {
 					string magic = new string(reader.ReadChars(4));
 					// A wrong header leaves the ghost's existing mesh unchanged without logging.

@@ -185,7 +185,7 @@ namespace ShadowTheHedgehog.Modules
 			LanguageAPI.Add(prefix + "SCEPTER_UTILITY_BOOST_NAME", "Thunderous Boost");
 			// This scepter add-on is appended to both the normal and the super boost descriptions,
 			// so its damage figure appears in two tokens.
-			string scepterUtilityDesc = Helpers.ScepterDescription("Run into enemies to deal 900% damage and launch them. Damage increases based on your movement speed.");
+			string scepterUtilityDesc = HedgehogUtils.Helpers.ScepterDescription("Run into enemies to deal 900% damage and launch them. Damage increases based on your movement speed.");
 			// The normal text comes first and the scepter text is appended after it, with no
 			// separator added here.
 			LanguageAPI.Add(prefix + "SCEPTER_UTILITY_BOOST_DESCRIPTION", utilityDesc + scepterUtilityDesc);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EntityStates;
-using EntityStates.BrotherMonster;
 using HedgehogUtils.Boost;
 using RoR2;
 using RoR2.Projectile;

@@ -1,5 +1,4 @@
 using EntityStates;
-using EntityStates.GlobalSkills.LunarNeedle;
 using HedgehogUtils.Boost;
 using RoR2;
 using RoR2.Projectile;

@@ -1,5 +1,4 @@
 using EntityStates;
-using EntityStates.GlobalSkills.LunarNeedle;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,5 +1,4 @@
 using EntityStates;
-using EntityStates.Huntress;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using HedgehogUtils.SkillStates;
 
 namespace ShadowTheHedgehog.SkillStates
 {

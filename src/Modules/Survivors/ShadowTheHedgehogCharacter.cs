@@ -18,7 +18,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static SkillDefs.MeleeSkillDef;
+using ShadowTheHedgehog.Modules.SkillDefs;
 
 namespace ShadowTheHedgehog.Modules.Survivors {
 	internal class ShadowTheHedgehogCharacter : SurvivorBase {

@@ -4,7 +4,6 @@ using RoR2;
 using RoR2.Skills;
 using System.Collections.Generic;
 using UnityEngine;
-using HedgehogUtils.UnlockableSystem;
 using ShadowTheHedgehog.Components;
 using System;
 using BepInEx.Configuration;

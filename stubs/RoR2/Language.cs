@@ -1,0 +1,29 @@
+// Stand-in for Risk of Rain 2: written from this mod's calls, not the library itself.
+using System.Collections.Generic;
+
+namespace RoR2
+{
+    public class Language
+    {
+        public static readonly Dictionary<string, Language> languagesByName = new Dictionary<string, Language>();
+        public static readonly Language english = new Language("en");
+        public static Language currentLanguage = english;
+
+        public readonly string name;
+        readonly Dictionary<string, string> stringsByToken = new Dictionary<string, string>();
+
+        public Language(string name) { this.name = name; languagesByName[name] = this; }
+
+        public void SetStringByToken(string token, string value) => stringsByToken[token] = value;
+        public bool TokenIsRegistered(string token) => stringsByToken.ContainsKey(token);
+        public string GetLocalizedStringByToken(string token)
+        {
+            if (token != null && stringsByToken.TryGetValue(token, out var s)) return s;
+            if (this != english && token != null && english.stringsByToken.TryGetValue(token, out s)) return s;
+            return token;
+        }
+        public static string GetString(string token) => currentLanguage.GetLocalizedStringByToken(token);
+        public static string GetString(string token, string language) =>
+            languagesByName.TryGetValue(language, out var l) ? l.GetLocalizedStringByToken(token) : english.GetLocalizedStringByToken(token);
+    }
+}

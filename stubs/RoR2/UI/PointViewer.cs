@@ -1,0 +1,12 @@
+// Stand-in for Risk of Rain 2: written from this mod's calls, not the library itself.
+using UnityEngine;
+
+namespace RoR2.UI
+{
+    public class PointViewer : MonoBehaviour { }
+
+    public class SniperTargetViewer : MonoBehaviour
+    {
+        public GameObject visualizerPrefab;
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Risk of Rain 2: written from this mod's calls, not the library itself.
+using UnityEngine;
+
+namespace RoR2
+{
+    public class UnlockableDef : ScriptableObject
+    {
+        public string cachedName;
+        public string nameToken;
+        public Sprite achievementIcon;
+        public UnlockableIndex index = UnlockableIndex.None;
+    }
+}
