@@ -30,7 +30,7 @@ namespace AncientScepter
 
         public SkillDef ReplacementFor(CharacterBody body, SkillDef def)
         {
-            foreach (var s in scepterSkills) if (s.target == def && BodyCatalog.FindBodyIndex(s.bodyName) == body.bodyIndex) return s.replacement;
+            foreach (var s in scepterSkills) if (s.target == def && body.bodyIndex != BodyIndex.None && BodyCatalog.FindBodyIndex(s.bodyName) == body.bodyIndex) return s.replacement;
             return null;
         }
 

@@ -6,14 +6,13 @@ namespace BepInEx.Configuration
 {
     public class ConfigFile
     {
-        public string ConfigFilePath;
         readonly Dictionary<(string, string), object> entries = new Dictionary<(string, string), object>();
-        public ConfigFile(string configPath, bool saveOnInit) { ConfigFilePath = configPath; }
+        public ConfigFile(string configPath, bool saveOnInit) { }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             if (entries.TryGetValue((section, key), out var e)) return (ConfigEntry<T>)e;
-            var entry = new ConfigEntry<T>(section, key, defaultValue, description);
+            var entry = new ConfigEntry<T>(defaultValue);
             entries[(section, key)] = entry;
             return entry;
         }
@@ -21,15 +20,10 @@ namespace BepInEx.Configuration
 
     public class ConfigEntry<T>
     {
-        public readonly string Section, Key, Description;
-        public readonly T DefaultValue;
         T value;
         public event EventHandler SettingChanged;
 
-        public ConfigEntry(string section, string key, T defaultValue, string description)
-        {
-            Section = section; Key = key; Description = description; DefaultValue = value = defaultValue;
-        }
+        public ConfigEntry(T defaultValue) { value = defaultValue; }
 
         public T Value
         {

@@ -5,7 +5,7 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName;
+        readonly string SourceName;
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
         void Log(string level, object data) => Console.WriteLine("[" + level.PadRight(7) + ":" + SourceName + "] " + data);
         public void LogInfo(object data) => Log("Info", data);

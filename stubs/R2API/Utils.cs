@@ -9,8 +9,6 @@ namespace R2API.Utils
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
     public class NetworkCompatibilityAttribute : Attribute
     {
-        public CompatibilityLevel CompatibilityLevel;
-        public VersionStrictness VersionStrictness;
-        public NetworkCompatibilityAttribute(CompatibilityLevel compatibility, VersionStrictness versionStrictness) { CompatibilityLevel = compatibility; VersionStrictness = versionStrictness; }
+        public NetworkCompatibilityAttribute(CompatibilityLevel compatibility, VersionStrictness versionStrictness) { }
     }
 }

@@ -7,7 +7,6 @@ namespace RoR2
     {
         public static readonly Dictionary<string, Language> languagesByName = new Dictionary<string, Language>();
         public static readonly Language english = new Language("en");
-        public static Language currentLanguage = english;
 
         public readonly string name;
         readonly Dictionary<string, string> stringsByToken = new Dictionary<string, string>();
@@ -15,15 +14,10 @@ namespace RoR2
         public Language(string name) { this.name = name; languagesByName[name] = this; }
 
         public void SetStringByToken(string token, string value) => stringsByToken[token] = value;
-        public bool TokenIsRegistered(string token) => stringsByToken.ContainsKey(token);
         public string GetLocalizedStringByToken(string token)
         {
-            if (token != null && stringsByToken.TryGetValue(token, out var s)) return s;
-            if (this != english && token != null && english.stringsByToken.TryGetValue(token, out s)) return s;
-            return token;
+            return token != null && stringsByToken.TryGetValue(token, out var s) ? s : token;
         }
-        public static string GetString(string token) => currentLanguage.GetLocalizedStringByToken(token);
-        public static string GetString(string token, string language) =>
-            languagesByName.TryGetValue(language, out var l) ? l.GetLocalizedStringByToken(token) : english.GetLocalizedStringByToken(token);
+        public static string GetString(string token) => english.GetLocalizedStringByToken(token);
     }
 }

@@ -8,7 +8,7 @@ namespace RoR2
     public static class RoR2Application
     {
         public static event Action onLoad;
-        public static bool loadFinished;
+        static bool loadFinished;
         static readonly string[] vanillaBodies = { "CommandoBody", "LemurianBody", "BeetleBody", "SolusHeartBody", "SolusHeartBody_Offering", "FalseSonBossBody" };
 
         public static void LoadGame()

@@ -7,7 +7,6 @@ namespace RoR2
     public class Run : MonoBehaviour
     {
         public static Run instance;
-        public static event Action<Run> onRunStartGlobal;
         public static event Action<Run, RunReport> onClientGameOverGlobal;
 
         public DifficultyIndex selectedDifficulty = DifficultyIndex.Normal;
@@ -21,7 +20,6 @@ namespace RoR2
             var run = new GameObject("Run").AddComponent<Run>();
             run.selectedDifficulty = difficulty;
             instance = run;
-            onRunStartGlobal?.Invoke(run);
             return run;
         }
 

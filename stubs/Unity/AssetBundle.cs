@@ -25,8 +25,17 @@ namespace UnityEngine
                 go.AddComponent<MeshRenderer>();
                 go.AddComponent<Animator>();
                 go.AddComponent<RoR2.ChildLocator>().createMissingChildren = true;
+                go.AddComponent<PlaceholderModelShape>();
             }
             return assets[(type, name)] = o;
+        }
+
+        internal class PlaceholderModelShape : MonoBehaviour
+        {
+            void Awake()
+            {
+                foreach (var p in GetComponent<RoR2.ChildLocator>().transformPairs) if (p.transform) ShapePlaceholderChild(p.transform);
+            }
         }
 
         internal static void ShapePlaceholderChild(Transform t)

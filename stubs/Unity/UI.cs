@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI, UnityEngine.Events, TMPro, UnityEngine.AddressableAssets: written from this mod's calls, not the library itself.
+// Stand-in for UnityEngine.UI, UnityEngine.Events and TMPro: written from this mod's calls, not the library itself.
 using System;
 using System.Collections.Generic;
 namespace UnityEngine
