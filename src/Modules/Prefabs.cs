@@ -45,6 +45,10 @@ namespace ShadowTheHedgehog.Modules
             model.transform.localPosition = Vector3.zero;
             model.transform.localRotation = Quaternion.identity;
             modelLocator.modelTransform = model.transform;
+            CharacterDirection direction = newBody.GetComponent<CharacterDirection>();
+            if (direction) direction.modelAnimator = model.GetComponent<Animator>();
+            // The model's animation events play footsteps through a FootstepHandler on the model root.
+            if (!model.GetComponent<FootstepHandler>()) model.AddComponent<FootstepHandler>().baseFootstepString = "Play_player_footstep";
 
             if (!newBody.GetComponent<SfxLocator>()) newBody.AddComponent<SfxLocator>();
             return newBody;

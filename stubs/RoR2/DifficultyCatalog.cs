@@ -6,14 +6,12 @@ namespace RoR2
     public class DifficultyDef
     {
         public float scalingValue;
-        public string nameToken;
-        public bool countsAsHardMode;
-        public DifficultyDef(float scalingValue, string nameToken, bool countsAsHardMode) { this.scalingValue = scalingValue; this.nameToken = nameToken; this.countsAsHardMode = countsAsHardMode; }
+        public DifficultyDef(float scalingValue) { this.scalingValue = scalingValue; }
     }
 
     public static class DifficultyCatalog
     {
-        static readonly DifficultyDef[] defs = { new DifficultyDef(1f, "DIFFICULTY_EASY_NAME", false), new DifficultyDef(2f, "DIFFICULTY_NORMAL_NAME", false), new DifficultyDef(3f, "DIFFICULTY_HARD_NAME", true) };
+        static readonly DifficultyDef[] defs = { new DifficultyDef(1f), new DifficultyDef(2f), new DifficultyDef(3f) };
         public static DifficultyDef GetDifficultyDef(DifficultyIndex index) => (int)index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
     }
 }

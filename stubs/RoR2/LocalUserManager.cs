@@ -12,7 +12,7 @@ namespace RoR2
 
         public static LocalUser AddUser(UserProfile profile = null)
         {
-            var user = new LocalUser { userProfile = profile ?? new UserProfile("Player") };
+            var user = new LocalUser { userProfile = profile ?? new UserProfile() };
             users.Add(user);
             user.userProfile.OnLogin();
             AchievementManager.Install(user);

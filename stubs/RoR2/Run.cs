@@ -11,8 +11,8 @@ namespace RoR2
 
         public DifficultyIndex selectedDifficulty = DifficultyIndex.Normal;
         public float difficultyCoefficient = 1f;
-        public float runStopwatch;
-        public bool isGameOverServer;
+        float runStopwatch;
+        bool isGameOverServer;
 
         public static Run Begin(DifficultyIndex difficulty = DifficultyIndex.Normal)
         {

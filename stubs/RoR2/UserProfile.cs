@@ -12,7 +12,7 @@ namespace RoR2
         public readonly List<string> achievementsList = new List<string>();
         public readonly List<UnlockableDef> unlockablesList = new List<UnlockableDef>();
 
-        public UserProfile(string name) { this.name = name; }
+        public UserProfile(string name = "Player") { this.name = name; }
 
         public void OnLogin() => On.RoR2.UserProfile.RunOnLogin(this, p => p.loggedIn = true);
 
