@@ -70,13 +70,13 @@ namespace ShadowTheHedgehog.SkillStates
             if (isFinalHit) DamageAPI.AddModdedDamageType(ref attack.damageType, DamageTypes.chaosMarkFinisher);
         }
 
-        protected string AnimationName()
+        protected bool isPunch => !isFinalHit && swingIndex % 2 == 0;
+
+        private string AnimationName()
         {
             if (isFinalHit) return "FinalKick";
-            return swingIndex % 2 == 0 ? "Punch" : "Kick";
+            return isPunch ? "Punch" : "Kick";
         }
-
-        protected bool isPunch => !isFinalHit && swingIndex % 2 == 0;
 
         public override void FixedUpdate()
         {
