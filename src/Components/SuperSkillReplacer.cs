@@ -61,6 +61,7 @@ namespace ShadowTheHedgehog.Components
             }
             else if (previous == HedgehogUtils.Forms.SuperForm.SuperFormDef.superFormDef)
             {
+                SkillOverrides(false);
                 // reset reticle color
                 if (homingTracker)
                     homingTracker.SetColors(HomingTracker.reticleColor, HomingTracker.reticleColor2);
@@ -68,20 +69,20 @@ namespace ShadowTheHedgehog.Components
         }
 
         // the special is replaced by the super grand slam whether it is grand slam or uninhibited
-        public void SkillOverrides()
+        public void SkillOverrides(bool set = true)
         {
             if (!body.skillLocator) return; // idk maybe a modded survivor?
             
             // melee
-            SkillHelper(this, body.skillLocator.primary, ShadowTheHedgehogCharacter.primarySkillDef, melee);
+            SkillHelper(this, body.skillLocator.primary, ShadowTheHedgehogCharacter.primarySkillDef, melee, set);
             // sonic boom
-            SkillHelper(this, body.skillLocator.secondary, ShadowTheHedgehogCharacter.sonicBoomSkillDef, sonicBoom);
+            SkillHelper(this, body.skillLocator.secondary, ShadowTheHedgehogCharacter.sonicBoomSkillDef, sonicBoom, set);
             // boost
-            SkillHelper(this, body.skillLocator.utility, ShadowTheHedgehogCharacter.boostSkillDef, boost);
+            SkillHelper(this, body.skillLocator.utility, ShadowTheHedgehogCharacter.boostSkillDef, boost, set);
 
             // grand slam, uninhibited
-            if (!SkillHelper(this, body.skillLocator.special, ShadowTheHedgehogCharacter.grandSlamSkillDef, grandSlam))
-                SkillHelper(this, body.skillLocator.special, ShadowTheHedgehogCharacter.uninhibitedSkillDef, grandSlam);
+            if (!SkillHelper(this, body.skillLocator.special, ShadowTheHedgehogCharacter.grandSlamSkillDef, grandSlam, set))
+                SkillHelper(this, body.skillLocator.special, ShadowTheHedgehogCharacter.uninhibitedSkillDef, grandSlam, set);
         }
 
         public static bool SkillHelper(object source, GenericSkill slot, SkillDef original, SkillDef upgrade)
