@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 namespace UnityEngine
@@ -312,7 +313,6 @@ namespace UnityEngine
         {
             if (onEnabled) { onEnabled = false; Call(M.OnDisable); }
             if (awoken) Call(M.OnDestroy);
-            destroyed = true;
         }
         internal void Tick(int phase)
         {
@@ -349,13 +349,11 @@ namespace UnityEngine
         {
             Time.time += Time.fixedDeltaTime; Time.fixedTime += Time.fixedDeltaTime;
             behaviours.RemoveAll(b => b.destroyed);
-            var snap = new List<MonoBehaviour>(behaviours);
-            snap.Sort((a, b) => a.order.CompareTo(b.order));
+            var snap = behaviours.OrderBy(b => b.order).ToList();
             foreach (var b in snap) if (!b.started) b.Tick(-1);
             foreach (int phase in new[] { MonoBehaviour.FixedPhase, MonoBehaviour.UpdatePhase, MonoBehaviour.LatePhase })
             {
-                snap = new List<MonoBehaviour>(behaviours);
-                snap.Sort((a, b) => a.order.CompareTo(b.order));
+                snap = behaviours.OrderBy(b => b.order).ToList();
                 foreach (var b in snap) b.Tick(phase);
             }
             foreach (var inv in invokes.ToArray())
