@@ -10,7 +10,7 @@ namespace HedgehogUtils.Launch
 
     public static class LaunchManager
     {
-        public const float mediumMass = 300f, heavyMass = 700f, forceToSpeed = 0.1f, launchDuration = 1.5f;
+        public const float mediumMass = 300f, heavyMass = 700f, forceToSpeed = 0.1f, maxLaunchDuration = 3f;
 
         // Bosses are heavy; otherwise the motor's mass decides.
         public static LaunchWeight WeightOf(CharacterBody body)
@@ -27,26 +27,28 @@ namespace HedgehogUtils.Launch
             return WeightOf(victim.body) <= maxWeight;
         }
 
-        // Throws the victim along direction (speed = force x forceToSpeed) in the Launched state, marked with launchedBuff.
+        // Throws the victim along direction (speed = force x forceToSpeed) into the Launched state.
         public static void Launch(CharacterBody victim, CharacterBody attacker, Vector3 direction, float force)
         {
             if (!victim || !victim.healthComponent || !victim.healthComponent.alive) return;
             var machine = EntityStateMachine.FindByCustomName(victim.gameObject, "Body");
             if (!machine) return;
             var state = new Launched { launchVelocity = direction.normalized * force * forceToSpeed, attacker = attacker };
-            if (machine.SetInterruptState(state, InterruptPriority.Vehicle) && NetworkServer.active)
-                victim.AddTimedBuff(Buffs.launchedBuff, launchDuration);
+            machine.SetInterruptState(state, InterruptPriority.Vehicle);
         }
     }
 
+    // Airborne from the launch until landing (at most maxLaunchDuration), carrying launchedBuff meanwhile.
     public class Launched : BaseState
     {
         public Vector3 launchVelocity;
         public CharacterBody attacker;
+        bool buffed;
 
         public override void OnEnter()
         {
             base.OnEnter();
+            if (NetworkServer.active && characterBody) { characterBody.AddBuff(Buffs.launchedBuff); buffed = true; }
             if (!characterMotor) return;
             characterMotor.Motor.ForceUnground();
             characterMotor.velocity = launchVelocity;
@@ -56,8 +58,14 @@ namespace HedgehogUtils.Launch
         {
             base.FixedUpdate();
             if (characterMotor) characterMotor.moveDirection = Vector3.zero;
-            if (isAuthority && (fixedAge >= LaunchManager.launchDuration || (fixedAge > 0.1f && characterMotor && characterMotor.isGrounded)))
+            if (isAuthority && (fixedAge >= LaunchManager.maxLaunchDuration || (fixedAge > 0.1f && characterMotor && characterMotor.isGrounded)))
                 outer.SetNextStateToMain();
+        }
+
+        public override void OnExit()
+        {
+            if (buffed && characterBody) characterBody.RemoveBuff(Buffs.launchedBuff);
+            base.OnExit();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Vehicle;
