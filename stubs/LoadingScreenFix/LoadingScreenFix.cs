@@ -8,6 +8,7 @@ namespace LoadingScreenFix
     {
         public Sprite[] frames;
         public float frameRate;
+        public int[] framesPerSprite;
     }
 
     public static class SimpleSpriteAnimationGenerator
@@ -17,7 +18,7 @@ namespace LoadingScreenFix
             var frames = new List<Sprite>();
             for (int i = 0; i < sprites.Length; i++)
                 for (int n = 0; n < framesPerSprite[i]; n++) frames.Add(sprites[i]);
-            return new SpriteAnimation { frames = frames.ToArray(), frameRate = frameRate };
+            return new SpriteAnimation { frames = frames.ToArray(), frameRate = frameRate, framesPerSprite = framesPerSprite };
         }
     }
 

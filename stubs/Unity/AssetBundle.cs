@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class AssetBundle : Object
     {
-        static readonly Dictionary<string, int> spriteSheetFrames = new Dictionary<string, int> { ["SonicLoadingScreen"] = 4 };
         readonly Dictionary<(Type, string), Object> assets = new Dictionary<(Type, string), Object>();
 
         public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle { name = Path.GetFileNameWithoutExtension(path) } : null;
@@ -46,12 +45,7 @@ namespace UnityEngine
             t.localScale = ball ? Vector3.one * (t.name.StartsWith("Large") ? 5f : 3f) : new Vector3(3f, 3f, 3.5f);
         }
 
-        public T[] LoadAssetWithSubAssets<T>(string name) where T : Object
-        {
-            int n = spriteSheetFrames.TryGetValue(name, out var c) ? c : 1;
-            var result = new T[n];
-            for (int i = 0; i < n; i++) result[i] = (T)RoR2.StandInPlaceholders.Create(typeof(T), n == 1 ? name : name + "_" + i);
-            return result;
-        }
+        // A blank placeholder has no sub-assets beyond itself.
+        public T[] LoadAssetWithSubAssets<T>(string name) where T : Object => new[] { LoadAsset<T>(name) };
     }
 }

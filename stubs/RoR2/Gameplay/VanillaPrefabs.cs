@@ -69,7 +69,7 @@ namespace RoR2
             go.AddComponent<NetworkStateMachine>().stateMachines = new[] { bodyMachine, weapon };
             var death = go.AddComponent<CharacterDeathBehavior>();
             death.deathStateMachine = bodyMachine;
-            death.deathState = new SerializableEntityStateType(typeof(GenericCharacterDeath));
+            death.deathState = new SerializableEntityStateType(name == "FalseSonBossBody" ? typeof(EntityStates.FalseSonBoss.SkyJumpDeathState) : typeof(GenericCharacterDeath));
             death.idleStateMachine = new[] { weapon };
             var hurt = go.AddComponent<SetStateOnHurt>();
             hurt.targetStateMachine = bodyMachine;
