@@ -77,6 +77,24 @@ public class PassiveTests : Game
     }
 
     [Fact]
+    public void StackedDebuffsRefreshTogetherAndStopAtTheirCap()
+    {
+        CharacterBody enemy = Enemy(new Vector3(0f, 0f, 5f));
+        BuffDef shred = Buff("bdShadowGunShred");
+        for (int i = 0; i < 12; i++)
+        {
+            ShadowTheHedgehog.Modules.Buffs.AddStackRefreshAll(enemy, shred, 6f, 10);
+            Steps(0.5f);
+        }
+        // Every stack was reset by the last call, so all ten last 6 s from it and expire together.
+        Assert.Equal(10, enemy.GetBuffCount(shred));
+        Steps(5.3f);
+        Assert.Equal(10, enemy.GetBuffCount(shred));
+        Steps(0.3f);
+        Assert.Equal(0, enemy.GetBuffCount(shred));
+    }
+
+    [Fact]
     public void HitsHurtAndKillsRefillTheBoostMeter()
     {
         CharacterBody shadow = Shadow();
