@@ -25,10 +25,6 @@ public class BodySkillTests : Game
 
     float[] Hits(CharacterBody victim) => reports.Where(r => r.victimBody == victim).Select(r => r.damageInfo.damage).ToArray();
 
-    static BuffDef Buff(string name) => BuffCatalog.allBuffDefs.Single(b => b.name == name);
-
-    static EntityState BodyState(CharacterBody body) => EntityStateMachine.FindByCustomName(body.gameObject, "Body").state;
-
     static void Destroy(params CharacterBody[] bodies)
     {
         foreach (CharacterBody body in bodies) UnityEngine.Object.Destroy(body.gameObject);

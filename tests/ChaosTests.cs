@@ -26,9 +26,6 @@ public class ChaosTests : Game
         base.Dispose();
     }
 
-    static BuffDef Buff(string name) => BuffCatalog.GetBuffDef(BuffCatalog.FindBuffIndex(name));
-    static EntityState BodyState(CharacterBody body) => EntityStateMachine.FindByCustomName(body.gameObject, "Body").state;
-
     // Special held (or left up) every step for the given time.
     static void Special(CharacterBody body, float seconds, bool down = true)
     {

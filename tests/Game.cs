@@ -27,6 +27,10 @@ public abstract class Game : IDisposable
 
     protected static void Steps(float seconds) => EngineLoop.StepSeconds(seconds);
 
+    protected static BuffDef Buff(string name) => BuffCatalog.GetBuffDef(BuffCatalog.FindBuffIndex(name));
+
+    protected static EntityStates.EntityState BodyState(CharacterBody body, string machine = "Body") => EntityStateMachine.FindByCustomName(body.gameObject, machine).state;
+
     public virtual void Dispose()
     {
         foreach (CharacterBody body in spawned)

@@ -11,10 +11,6 @@ using Xunit;
 
 public class PassiveTests : Game
 {
-    static BuffDef Buff(string name) => BuffCatalog.allBuffDefs.Single(b => b.name == name);
-
-    static EntityState State(CharacterBody body, string machine = "Body") => EntityStateMachine.FindByCustomName(body.gameObject, machine).state;
-
     static void Hold(float seconds, Action each)
     {
         for (int i = 0; i < Mathf.CeilToInt(seconds / Time.fixedDeltaTime); i++)
@@ -168,11 +164,11 @@ public class PassiveTests : Game
             CharacterBody shadow = Shadow("GALDERIO_SHADOW_THE_HEDGEHOG_BODY_SECONDARY_LOCKED_AND_LOADED_NAME");
             CharacterBody enemy = Enemy(new Vector3(0f, 0f, 20f));
             Hold(0.1f, () => shadow.inputBank.skill2.PushState(true));
-            Assert.IsNotType<Idle>(State(shadow, "ShadowGun"));
+            Assert.IsNotType<Idle>(BodyState(shadow, "ShadowGun"));
             Blast(enemy, shadow, 1000f);
             EngineLoop.Step();
-            Assert.IsType<ShadowDeath>(State(shadow));
-            Assert.IsType<Idle>(State(shadow, "ShadowGun"));
+            Assert.IsType<ShadowDeath>(BodyState(shadow));
+            Assert.IsType<Idle>(BodyState(shadow, "ShadowGun"));
         }
         finally
         {
@@ -186,7 +182,7 @@ public class PassiveTests : Game
         Hold(0.3f, () => airborne.inputBank.jump.PushState(false));
         Blast(attacker, airborne, 1000f);
         EngineLoop.Step();
-        Assert.IsType<ShadowDeath>(State(airborne));
+        Assert.IsType<ShadowDeath>(BodyState(airborne));
         float landTime = 0f, goneTime = 0f;
         var velocities = new List<Vector3>();
         Hold(6f, () =>

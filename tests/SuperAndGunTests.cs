@@ -28,8 +28,6 @@ public class SuperAndGunTests : Game
         base.Dispose();
     }
 
-    static BuffDef Buff(string name) => BuffCatalog.GetBuffDef(BuffCatalog.FindBuffIndex(name));
-
     static string State(CharacterBody body, string machine) => EntityStateMachine.FindByCustomName(body.gameObject, machine).state.GetType().Name;
 
     static void Press(ref InputBankTest.ButtonState button, float seconds)
