@@ -29,13 +29,12 @@ namespace HedgehogUtils.Boost.SkillDefs
             return !logic || (logic.boostAvailable && logic.predictedMeter > 0f);
         }
 
-        // Creates the state, hands it its skill slot when it is a skill state.
+        // Creates the state.
         public static EntityState InstantiateState(GenericSkill skillSlot, SerializableEntityStateType stateType)
         {
             var type = stateType.stateType;
             if (type == null) return null;
             var state = (EntityState)System.Activator.CreateInstance(type);
-            if (state is BaseSkillState skillState) skillState.activatorSkillSlot = skillSlot;
             return state;
         }
     }

@@ -24,10 +24,5 @@ namespace RoR2
             def.index = (EffectIndex)defs.Count;
             defs.Add(def);
         }
-        public static EffectIndex FindEffectIndexFromPrefab(GameObject prefab)
-        {
-            foreach (var d in defs) if (d.prefab == prefab) return d.index;
-            return EffectIndex.Invalid;
-        }
     }
 }

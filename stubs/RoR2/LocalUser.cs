@@ -10,7 +10,6 @@ namespace RoR2
     {
         public UserProfile userProfile;
         public CharacterBody cachedBody;
-        public GameObject cachedBodyObject => cachedBody ? cachedBody.gameObject : null;
         public HUD hud;
         internal GameObject achievementTracker;
 

@@ -8,7 +8,6 @@ namespace RoR2
     {
         static readonly List<GameObject> prefabs = new List<GameObject>();
         internal static void Register(GameObject prefab) { if (prefab && !prefabs.Contains(prefab)) prefabs.Add(prefab); }
-        public static GameObject GetProjectilePrefab(int index) => index >= 0 && index < prefabs.Count ? prefabs[index] : null;
         public static int FindProjectileIndex(string name)
         {
             for (int i = 0; i < prefabs.Count; i++) if (prefabs[i] && prefabs[i].name == name) return i;

@@ -8,8 +8,6 @@ namespace RoR2
     {
         static readonly List<SkillDef> skills = new List<SkillDef>();
         static readonly List<SkillFamily> families = new List<SkillFamily>();
-        public static IEnumerable<SkillDef> allSkillDefs => skills;
-        public static IEnumerable<SkillFamily> allSkillFamilies => families;
         internal static void Register(SkillDef def)
         {
             if (!def || skills.Contains(def)) return;

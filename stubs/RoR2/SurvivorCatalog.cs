@@ -1,6 +1,5 @@
 // Stand-in for Risk of Rain 2: written from this mod's calls, not the library itself.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace RoR2
@@ -17,6 +16,5 @@ namespace RoR2
             def.survivorIndex = (SurvivorIndex)defs.Count;
             defs.Add(def);
         }
-        public static SurvivorDef FindSurvivorDef(string cachedName) => defs.FirstOrDefault(d => d.cachedName == cachedName);
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal string stateName;
         public int fullPathHash, shortNameHash;
         public float normalizedTime, length, speed;
-        public bool IsName(string n) => stateName == n || Animator.StringToHash(n) == fullPathHash;
     }
     public struct AnimatorTransitionInfo { public float normalizedTime; }
 
@@ -42,7 +41,6 @@ namespace UnityEngine
         void Record(string n, int hash, int layer, float t) { if (layer < 0) layer = 0; while (layer >= layers.Count) layers.Add("Layer " + layers.Count); states[layer] = (n, hash, t, Time.time); }
         public void Play(string n, int layer = -1, float normalizedTime = 0) => Record(n, StringToHash(n), layer, normalizedTime);
         public void Play(int hash, int layer = -1, float normalizedTime = 0) => Record(null, hash, layer, normalizedTime);
-        public void PlayInFixedTime(string n, int layer = -1, float fixedTime = 0) => Record(n, StringToHash(n), layer, 0);
         public void CrossFadeInFixedTime(string n, float d, int layer = -1, float fixedTime = 0) => Record(n, StringToHash(n), layer, 0);
         AnimationClip ClipFor(string n)
         {

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         readonly Dictionary<(Type, string), Object> assets = new Dictionary<(Type, string), Object>();
 
-        public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle { name = Path.GetFileNameWithoutExtension(path) } : null;
         public static AssetBundle LoadFromStream(Stream stream) => stream != null && stream.CanRead ? new AssetBundle() : null;
 
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));

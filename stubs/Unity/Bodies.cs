@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        public bool enabled = true, isTrigger;
+        public bool enabled = true;
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
     public class BoxCollider : Collider { public Vector3 center, size = Vector3.one; }

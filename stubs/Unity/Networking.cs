@@ -26,7 +26,6 @@ namespace UnityEngine.Networking
         static uint next;
         internal static readonly Dictionary<uint, NetworkIdentity> spawned = new Dictionary<uint, NetworkIdentity>();
         readonly NetworkInstanceId id;
-        public bool serverOnly, localPlayerAuthority;
         public NetworkIdentity() { id = new NetworkInstanceId(++next); spawned[id.Value] = this; }
         public NetworkInstanceId netId => id;
         public bool hasAuthority => true;

@@ -117,7 +117,6 @@ namespace UnityEngine
             public float radius = 1, angle = 25, arc = 360, radiusThickness = 1, normalOffset;
             public Vector3 scale = Vector3.one, position, rotation;
             public Mesh mesh;
-            public MeshRenderer meshRenderer;
             public SkinnedMeshRenderer skinnedMeshRenderer;
         }
         [Serializable] public class ColorOverLifetimeModule { public bool enabled; public MinMaxGradient color = Color.white; }
@@ -143,14 +142,12 @@ namespace UnityEngine
         public ForceOverLifetimeModule forceOverLifetime = new ForceOverLifetimeModule();
         public NoiseModule noise = new NoiseModule();
         public TrailModule trails = new TrailModule();
-        bool playing;
         public float time;
-        public bool isPlaying => playing;
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
         public void Play() => Play(true);
-        public void Play(bool withChildren) { foreach (var p in Systems(withChildren)) { p.playing = true; p.time = 0; } }
+        public void Play(bool withChildren) { foreach (var p in Systems(withChildren)) p.time = 0; }
         public void Stop() => Stop(true);
-        public void Stop(bool withChildren, ParticleSystemStopBehavior b = ParticleSystemStopBehavior.StopEmitting) { foreach (var p in Systems(withChildren)) if (b == ParticleSystemStopBehavior.StopEmittingAndClear) p.playing = false; }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior b = ParticleSystemStopBehavior.StopEmitting) { }
         public void Clear(bool withChildren = true) { }
     }
 }

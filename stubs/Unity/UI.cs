@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public class Canvas : Behaviour { public bool overrideSorting; }
-    public class CanvasGroup : Behaviour { public float alpha = 1; public bool blocksRaycasts = true, interactable = true; }
+    public class CanvasGroup : Behaviour { public float alpha = 1; public bool blocksRaycasts = true; }
 }
 namespace UnityEngine.UI
 {

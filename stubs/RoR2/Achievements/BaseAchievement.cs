@@ -12,11 +12,6 @@ namespace RoR2.Achievements
         internal bool meetsBodyRequirement;
         BaseServerAchievement serverAchievement;
 
-        protected bool isUserAlive
-        {
-            get { var b = localUser?.cachedBody; return b && b.healthComponent && b.healthComponent.alive; }
-        }
-
         public virtual BodyIndex LookUpRequiredBodyIndex() => BodyIndex.None;
         public virtual void OnInstall() { requiredBodyIndex = LookUpRequiredBodyIndex(); UpdateBodyRequirement(); }
         public virtual void OnUninstall()

@@ -18,12 +18,6 @@ namespace EntityStates
             if (b) { attackSpeedStat = b.attackSpeed; damageStat = b.damage; critStat = b.crit; moveSpeedStat = b.moveSpeed; }
         }
         public bool RollCrit() => characterBody && Util.CheckRoll(critStat, characterBody.master);
-        protected void SmallHop(CharacterMotor motor, float verticalVelocity)
-        {
-            if (!motor) return;
-            motor.Motor.ForceUnground();
-            motor.velocity = new Vector3(motor.velocity.x, Mathf.Max(motor.velocity.y, verticalVelocity), motor.velocity.z);
-        }
         protected void AddRecoil(float verticalMin, float verticalMax, float horizontalMin, float horizontalMax) { }
         protected HitBoxGroup FindHitBoxGroup(string groupName)
         {
@@ -33,23 +27,7 @@ namespace EntityStates
         }
     }
 
-    public class BaseSkillState : BaseState
-    {
-        public GenericSkill activatorSkillSlot { get; set; }
-        public bool IsKeyDownAuthority()
-        {
-            var sl = skillLocator; var ib = inputBank;
-            if (!sl || !ib || activatorSkillSlot == null) return false;
-            switch (sl.FindSkillSlot(activatorSkillSlot))
-            {
-                case SkillSlot.Primary: return ib.skill1.down;
-                case SkillSlot.Secondary: return ib.skill2.down;
-                case SkillSlot.Utility: return ib.skill3.down;
-                case SkillSlot.Special: return ib.skill4.down;
-                default: return false;
-            }
-        }
-    }
+    public class BaseSkillState : BaseState { }
 
     public class Idle : EntityState { }
 

@@ -43,7 +43,6 @@ namespace EntityStates
         public TeamComponent teamComponent => C<TeamComponent>();
         public SfxLocator sfxLocator => C<SfxLocator>();
         public CameraTargetParams cameraTargetParams => C<CameraTargetParams>();
-        public Rigidbody rigidbody => C<Rigidbody>();
 
         public virtual void OnEnter() { }
         public virtual void OnExit() { }
@@ -56,10 +55,7 @@ namespace EntityStates
 
         public TeamIndex GetTeam() { var t = teamComponent; return t ? t.teamIndex : TeamIndex.None; }
         public Transform GetModelTransform() { var m = modelLocator; return m ? m.modelTransform : null; }
-        public Transform GetModelBaseTransform() { var m = modelLocator; return m ? m.modelBaseTransform : null; }
         public Animator GetModelAnimator() { var t = GetModelTransform(); return t ? t.GetComponent<Animator>() : null; }
-        public ChildLocator GetModelChildLocator() { var t = GetModelTransform(); return t ? t.GetComponent<ChildLocator>() : null; }
-        public Transform FindModelChild(string childName) { var c = GetModelChildLocator(); return c ? c.FindChild(childName) : null; }
         public Ray GetAimRay()
         {
             var ib = inputBank;

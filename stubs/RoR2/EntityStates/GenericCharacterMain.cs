@@ -7,7 +7,6 @@ namespace EntityStates
     public class BaseCharacterMain : BaseState
     {
         protected bool hasCharacterMotor, hasCharacterDirection, hasCharacterBody, hasInputBank, hasSkillLocator, hasModelAnimator;
-        protected bool useRootMotion;
         public override void OnEnter()
         {
             base.OnEnter();

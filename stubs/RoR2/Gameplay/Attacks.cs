@@ -18,7 +18,6 @@ namespace RoR2
         public DamageTypeCombo damageType;
         public ProcChainMask procChainMask;
         readonly List<HealthComponent> ignoredHealthComponentList = new List<HealthComponent>();
-        public void ResetIgnoredHealthComponents() => ignoredHealthComponentList.Clear();
         public bool Fire(List<HurtBox> hitResults = null)
         {
             if (!hitBoxGroup || hitBoxGroup.hitBoxes == null) return false;

@@ -15,7 +15,7 @@ namespace RoR2
         public Texture portraitIcon;
         public Color bodyColor = Color.clear;
         public GameObject _defaultCrosshairPrefab, preferredPodPrefab;
-        public bool hideCrosshair, isChampion, autoCalculateLevelStats = true;
+        public bool isChampion;
         public Transform aimOriginTransform;
         public BodyFlags bodyFlags;
         public float baseMaxHealth = 100f, levelMaxHealth = 30f, baseRegen = 1f, levelRegen = 0.2f, baseMaxShield, levelMaxShield;
@@ -25,7 +25,7 @@ namespace RoR2
         public int baseJumpCount = 1;
         public float level = 1f;
         public BodyIndex bodyIndex = BodyIndex.None;
-        public bool isPlayerControlled, isBoss, isElite;
+        public bool isBoss, isElite;
         public CharacterMaster master;
 
         public float maxHealth { get; private set; }
@@ -84,7 +84,6 @@ namespace RoR2
             if (statsDirty) RecalculateStats();
         }
 
-        public void MarkAllStatsDirty() => statsDirty = true;
         public void RecalculateStats()
         {
             statsDirty = false;

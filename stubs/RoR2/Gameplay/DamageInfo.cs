@@ -20,7 +20,6 @@ namespace RoR2
         public static DamageTypeCombo GenericPrimary => new DamageTypeCombo(DamageType.Generic, DamageSource.Primary);
         public static DamageTypeCombo GenericSecondary => new DamageTypeCombo(DamageType.Generic, DamageSource.Secondary);
         public static DamageTypeCombo GenericUtility => new DamageTypeCombo(DamageType.Generic, DamageSource.Utility);
-        public static DamageTypeCombo GenericSpecial => new DamageTypeCombo(DamageType.Generic, DamageSource.Special);
         public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo(t, DamageSource.NoneSpecified);
         public static DamageTypeCombo operator |(DamageTypeCombo a, DamageType b) { a.damageType |= b; return a; }
         public static DamageTypeCombo operator |(DamageTypeCombo a, DamageSource b) { a.damageSource |= b; return a; }
@@ -57,7 +56,6 @@ namespace RoR2
         public CharacterMaster victimMaster, attackerMaster;
         public float damageDealt, combinedHealthBeforeDamage;
         public DotController.DotIndex dotType = DotController.DotIndex.None;
-        public bool isFallDamage;
         public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
         {
             this.damageInfo = damageInfo; this.victim = victim; this.damageDealt = damageDealt; this.combinedHealthBeforeDamage = combinedHealthBeforeDamage;

@@ -8,8 +8,7 @@ namespace RoR2
     {
         public Vector3 origin, start;
         public Quaternion rotation = Quaternion.identity;
-        public float scale = 1f, genericFloat;
-        public uint genericUInt;
+        public float scale = 1f;
         public Color32 color = Color.white;
         public GameObject rootObject;
         public short modelChildIndex = -1;
@@ -50,8 +49,6 @@ namespace RoR2
         public enum VFXIntensity { Low, Medium, High }
         public VFXPriority vfxPriority;
         public VFXIntensity vfxIntensity;
-        public Light[] optionalLights = new Light[0];
-        public ParticleSystem[] secondaryParticleSystem = new ParticleSystem[0];
         public bool DoNotPool;
     }
 
@@ -91,7 +88,7 @@ namespace RoR2
         public enum VisualState { Enter, Exit }
         public VisualState visualState;
         public float radius = 1f;
-        public Transform parentTransform, visualTransform;
+        public Transform parentTransform;
         public HealthComponent healthComponent;
         void Update()
         {

@@ -52,7 +52,6 @@ namespace RoR2
         }
         public bool HasPendingState() => nextState != null;
         public bool IsInMainState() => state != null && state.GetType() == mainStateType.stateType;
-        public bool IsInInitialState() => state != null && state.GetType() == initialStateType.stateType;
         void FixedUpdate()
         {
             if (nextState != null) SetState(nextState);
@@ -87,8 +86,7 @@ namespace RoR2
     {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public SerializableEntityStateType hurtState;
-        public bool canBeHitStunned = true, canBeStunned = true, canBeFrozen = true;
+        public bool canBeStunned = true;
         public void SetStun(float duration)
         {
             if (!canBeStunned || !targetStateMachine) return;

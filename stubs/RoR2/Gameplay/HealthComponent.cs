@@ -8,7 +8,7 @@ namespace RoR2
     {
         public CharacterBody body;
         public float health = -1f, shield, barrier;
-        public bool godMode, dontShowHealthbar;
+        public bool godMode;
         public GameObject lastHitAttacker { get; private set; }
         bool died;
         public bool alive => health > 0f && !died;
@@ -79,12 +79,6 @@ namespace RoR2
                 if (db) db.OnDeath();
                 GlobalEventManager.instance.OnCharacterDeath(report);
             }
-        }
-
-        public void Suicide(GameObject killerOverride = null, GameObject inflictorOverride = null, DamageType damageType = DamageType.Generic)
-        {
-            if (!alive) return;
-            TakeDamage(new DamageInfo { damage = combinedHealth * 10f, attacker = killerOverride, inflictor = inflictorOverride, position = transform.position, damageType = damageType | DamageType.BypassArmor, procCoefficient = 0f });
         }
     }
 }

@@ -9,7 +9,6 @@ namespace RoR2
         {
             public bool down, wasDown, hasPressBeenClaimed;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState) { hasPressBeenClaimed &= newState; wasDown = down; down = newState; }
             internal void EndStep() { wasDown = down; if (!down) hasPressBeenClaimed = false; }
         }

@@ -9,7 +9,7 @@ namespace RoR2
         public Transform _modelTransform;
         public Transform modelTransform { get => _modelTransform; set => _modelTransform = value; }
         public Transform modelBaseTransform;
-        public bool autoUpdateModelTransform = true, dontDetatchFromParent, noCorpse, normalizeToFloor, preserveModel, dontReleaseModelOnDeath;
+        public bool normalizeToFloor;
     }
 
     public enum VisibilityLevel { Invisible, Cloaked, Revealed, Visible }
@@ -22,12 +22,11 @@ namespace RoR2
             public Renderer renderer;
             public Material defaultMaterial;
             public UnityEngine.Rendering.ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays, hideOnDeath;
+            public bool ignoreOverlays;
         }
         public CharacterBody body;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
         public ItemDisplayRuleSet itemDisplayRuleSet;
-        public bool autoPopulateLightInfos = true;
         public VisibilityLevel visibility = VisibilityLevel.Visible;
         public int invisibilityCount;
         internal readonly List<TemporaryOverlayInstance> temporaryOverlays = new List<TemporaryOverlayInstance>();
@@ -58,29 +57,26 @@ namespace RoR2
             transformPairs = list.ToArray();
             return t;
         }
-        public GameObject FindChildGameObject(string childName) { var t = FindChild(childName); return t ? t.gameObject : null; }
-        public T FindChildComponent<T>(string childName) where T : Component { var t = FindChild(childName); return t ? t.GetComponent<T>() : null; }
     }
 
     public class SfxLocator : MonoBehaviour
     {
-        public string deathSound, jumpSound, landingSound, barkSound, openSound, sprintLoopStart, sprintLoopStop, fallDamageSound, aliveLoopStart, aliveLoopStop;
+        public string deathSound, jumpSound;
     }
 
     public struct CharacterCameraParamsData
     {
-        public float minPitch, maxPitch, wallCushion, pivotVerticalOffset, fov;
+        public float minPitch, maxPitch, wallCushion, pivotVerticalOffset;
         public Vector3 idealLocalCameraPos;
     }
 
     public class CameraTargetParams : MonoBehaviour
     {
         public struct CameraParamsOverrideRequest { public CharacterCameraParamsData cameraParamsData; public float priority; }
-        public struct CameraParamsOverrideHandle { internal int id; public bool isValid => id != 0; }
+        public struct CameraParamsOverrideHandle { internal int id; }
         public Transform cameraPivotTransform;
         readonly Dictionary<int, CameraParamsOverrideRequest> overrides = new Dictionary<int, CameraParamsOverrideRequest>();
         int nextId;
-        public int overrideCount => overrides.Count;
         public CameraParamsOverrideHandle AddParamsOverride(CameraParamsOverrideRequest request, float transitionDuration = 0.2f)
         {
             int id = ++nextId; overrides[id] = request; return new CameraParamsOverrideHandle { id = id };
@@ -93,9 +89,7 @@ namespace RoR2
 
     public class FootstepHandler : MonoBehaviour
     {
-        public string baseFootstepString, sprintFootstepOverrideString;
-        public bool enableFootstepDust;
-        public GameObject footstepDustPrefab;
+        public string baseFootstepString;
         public string lastFootstepChildName;
         public void Footstep(string childName, GameObject footstepEffect) => global::On.RoR2.FootstepHandler.Run(this, childName, footstepEffect, (s, c, e) => s.FootstepBody(c, e));
         void FootstepBody(string childName, GameObject footstepEffect)
@@ -114,8 +108,6 @@ namespace RoR2
     {
         public GameObject bodyPrefab;
         CharacterBody body;
-        public CharacterBody GetBody() => body;
-        public GameObject GetBodyObject() => body ? body.gameObject : null;
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
         {
             if (!bodyPrefab) return null;

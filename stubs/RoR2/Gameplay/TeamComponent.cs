@@ -9,11 +9,9 @@ namespace RoR2
     {
         public byte a;
         public bool HasTeam(TeamIndex teamIndex) => teamIndex >= 0 && teamIndex < TeamIndex.Count && (a & (1 << (int)teamIndex)) != 0;
-        public void AddTeam(TeamIndex teamIndex) { if (teamIndex >= 0 && teamIndex < TeamIndex.Count) a |= (byte)(1 << (int)teamIndex); }
         public void RemoveTeam(TeamIndex teamIndex) { if (teamIndex >= 0 && teamIndex < TeamIndex.Count) a &= (byte)~(1 << (int)teamIndex); }
         public static readonly TeamMask none = default;
         public static TeamMask all => new TeamMask { a = (1 << (int)TeamIndex.Count) - 1 };
-        public static TeamMask allButNeutral { get { var m = all; m.RemoveTeam(TeamIndex.Neutral); return m; } }
         public static TeamMask GetEnemyTeams(TeamIndex teamIndex) { var m = all; m.RemoveTeam(teamIndex); return m; }
         public static TeamMask GetUnprotectedTeams(TeamIndex teamIndex) { var m = GetEnemyTeams(teamIndex); m.RemoveTeam(TeamIndex.Neutral); return m; }
     }

@@ -47,12 +47,10 @@ namespace RoR2
     {
         public int intVal;
         public LayerMask mask => (LayerMask)(intVal >= 0 ? 1 << intVal : 0);
-        public LayerMask collisionMask => mask;
         public static readonly LayerIndex world = new LayerIndex { intVal = 11 };
         public static readonly LayerIndex debris = new LayerIndex { intVal = 13 };
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 15 };
         public static readonly LayerIndex projectile = new LayerIndex { intVal = 14 };
-        public static readonly LayerIndex defaultLayer = new LayerIndex { intVal = 0 };
         public static class CommonMasks
         {
             public static readonly LayerMask bullet = (LayerMask)((1 << 11) | (1 << 15));

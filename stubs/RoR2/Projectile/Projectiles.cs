@@ -276,7 +276,6 @@ namespace RoR2.Projectile
         public bool crit;
         public DamageColorIndex damageColorIndex;
         public DamageTypeCombo? damageTypeOverride;
-        public bool useSpeedOverride => speedOverride > 0f;
     }
 
     public class ProjectileManager : MonoBehaviour

@@ -5,15 +5,12 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public enum SkillSlot { None = -1, Primary, Secondary, Utility, Special }
-
     public class GenericSkill : MonoBehaviour
     {
         public enum SkillOverridePriority { Default, Loadout, Upgrade, Replacement, Contextual, Network }
         struct Override { public object source; public SkillDef def; public SkillOverridePriority priority; }
 
         public string skillName;
-        public bool hideInCharacterSelect;
         public SkillFamily _skillFamily;
         public SkillFamily skillFamily { get => _skillFamily; set => _skillFamily = value; }
         public SkillDef baseSkill { get; private set; }
@@ -100,7 +97,6 @@ namespace RoR2
             stock = Mathf.Min(maxStock, stock + (skillDef ? skillDef.GetRechargeStock(this) : 1));
             rechargeStopwatch = 0f;
         }
-        public void AddOneStock() { stock = Mathf.Min(maxStock, stock + 1); }
         public void DeductStock(int count) { stock = Mathf.Max(0, stock - count); }
         public bool CanExecute() => skillDef && skillDef.CanExecute(this);
         public bool ExecuteIfReady() => global::On.RoR2.GenericSkill.Run_ExecuteIfReady(this, s => s.ExecuteIfReadyBody());
@@ -116,15 +112,5 @@ namespace RoR2
     public class SkillLocator : MonoBehaviour
     {
         public GenericSkill primary, secondary, utility, special;
-        public GenericSkill[] allSkills => GetComponents<GenericSkill>();
-        public SkillSlot FindSkillSlot(GenericSkill skillComponent)
-        {
-            if (!skillComponent) return SkillSlot.None;
-            if (skillComponent == primary) return SkillSlot.Primary;
-            if (skillComponent == secondary) return SkillSlot.Secondary;
-            if (skillComponent == utility) return SkillSlot.Utility;
-            if (skillComponent == special) return SkillSlot.Special;
-            return SkillSlot.None;
-        }
     }
 }

@@ -33,9 +33,7 @@ namespace RoR2.Skills
         }
         public virtual EntityState InstantiateNextState(GenericSkill skillSlot)
         {
-            var s = activationState.Instantiate();
-            if (s is BaseSkillState b) b.activatorSkillSlot = skillSlot;
-            return s;
+            return activationState.Instantiate();
         }
         public virtual void OnExecute(GenericSkill skillSlot)
         {
@@ -54,7 +52,6 @@ namespace RoR2.Skills
         public struct Variant { public SkillDef skillDef; public UnlockableDef unlockableDef; }
         public Variant[] variants = new Variant[0];
         public uint defaultVariantIndex;
-        public int catalogIndex = -1;
         public SkillDef defaultSkillDef => variants != null && defaultVariantIndex < variants.Length ? variants[defaultVariantIndex].skillDef : null;
     }
 }
