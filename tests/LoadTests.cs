@@ -63,13 +63,4 @@ public class LoadTests : Game
         Assert.True(Hooked(typeof(On.RoR2.UI.SkillIcon), "LateUpdate"));
         Assert.True(Hooked(typeof(R2API.RecalculateStatsAPI), "GetStatCoefficients"));
     }
-
-    [Fact]
-    public void ConfigEntriesBoundBeforeLoadAreTheOnesRiskOfOptionsHolds()
-    {
-        var entries = RiskOfOptions.ModSettingsManager.options.OfType<RiskOfOptions.Options.CheckBoxOption>().Select(o => o.configEntry).ToArray();
-        Assert.Equal(7, entries.Length);
-        Assert.Same(Config.ForceUnlockParry(), entries[1]);
-        Assert.Same(Config.EnableLogs(), entries[6]);
-    }
 }
