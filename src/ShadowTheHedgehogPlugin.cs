@@ -412,7 +412,7 @@ namespace ShadowTheHedgehog
             // StaticValues arrays, so those arrays must be at least as long as chaosSpearLevel.
             for (int chaosSpearStack = 0; chaosSpearStack < ShadowTheHedgehog.Modules.DamageTypes.chaosSpearLevel.Length; chaosSpearStack++)
             {
-                if (DamageAPI.HasModdedDamageType(ref damage.damageType, ShadowTheHedgehog.Modules.DamageTypes.chaosSpearLevel[chaosSpearStack]))
+                if (!damage.rejected && DamageAPI.HasModdedDamageType(ref damage.damageType, ShadowTheHedgehog.Modules.DamageTypes.chaosSpearLevel[chaosSpearStack]))
                 {
                     float stunDuration = ShadowTheHedgehog.Modules.StaticValues.chaosSpearStunDuration[chaosSpearStack];
                     self.body.AddTimedBuff(ShadowTheHedgehog.Modules.Buffs.chaosSpearDebuff, ShadowTheHedgehog.Modules.StaticValues.chaosSpearDebuffDuration[chaosSpearStack]);

@@ -119,6 +119,12 @@ public class BodySkillTests : Game
             Assert.Equal(stunSeconds[level], Assert.IsType<StunState>(BodyState(enemy)).stunDuration);
             Destroy(shadow, enemy);
         }
+        CharacterBody thrower = Shadow(), guarded = Enemy(new Vector3(0f, 0f, 6f), "BeetleBody");
+        guarded.AddBuff(RoR2Content.Buffs.HiddenInvincibility);
+        Hold(0.1f + Time.fixedDeltaTime, () => thrower.inputBank.skill2.PushState(true));
+        Hold(0.3f, () => thrower.inputBank.skill2.PushState(false));
+        Assert.False(guarded.HasBuff(Buff("bdShadowChaosSpearDebuff")));
+        Assert.IsNotType<StunState>(BodyState(guarded));
     }
 
     [Fact]
@@ -176,6 +182,15 @@ public class BodySkillTests : Game
         Assert.Equal(0f, enemy.modelLocator.modelTransform.GetComponent<Animator>().speed);
         Assert.IsType<ChaosControlAirBoost>(BodyState(shadow));
         Assert.Equal(0, model.invisibilityCount);
+
+        Hold(3f, () => shadow.inputBank.skill3.PushState(false), () => shadow.characterMotor.isGrounded);
+        Hold(0.1f, () => shadow.inputBank.skill3.PushState(true));
+        Assert.IsType<NewBoost>(BodyState(shadow));
+        Hold(0.6f, () => shadow.inputBank.skill3.PushState(false));
+        boost.boostMeter = 100f;
+        Jump(shadow);
+        Hold(0.05f, () => shadow.inputBank.skill3.PushState(true));
+        Assert.IsType<ChaosControl>(BodyState(shadow));
     }
 
     static void EnterChaosMode(CharacterBody shadow)

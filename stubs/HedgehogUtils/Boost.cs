@@ -29,6 +29,8 @@ namespace HedgehogUtils.Boost
 
         protected virtual void Start()
         {
+            var motor = GetComponent<CharacterMotor>();
+            if (motor) motor.onHitGroundAuthority += (ref CharacterMotor.HitGroundInfo info) => { if (boostAvailable) Restock(); };
             if (!Assets.boostHUD || !Util.HasEffectiveAuthority(gameObject)) return;
             var overlay = HudOverlayManager.AddOverlay(gameObject, new OverlayCreationParams { prefab = Assets.boostHUD, childLocatorEntry = "CrosshairExtras" });
             overlay.onInstanceAdded += (_, instance) => { var hud = instance.GetComponent<BoostHUD>(); if (hud) hud.boostLogic = this; };
@@ -48,7 +50,13 @@ namespace HedgehogUtils.Boost
         {
             boostMeter = Mathf.Clamp(value, 0f, maxBoostMeter);
             if (boostMeter <= 0f) outOfBoost = true;
-            else if (outOfBoost && boostMeter >= maxBoostMeter * availableAgainFraction) outOfBoost = false;
+            else if (outOfBoost && boostMeter >= maxBoostMeter * availableAgainFraction) { outOfBoost = false; Restock(); }
+        }
+
+        void Restock()
+        {
+            var utility = body && body.skillLocator ? body.skillLocator.utility : null;
+            if (utility) utility.stock = utility.maxStock;
         }
 
         public static void BoostStats(CharacterBody body, RecalculateStatsAPI.StatHookEventArgs args, float moveSpeedBonus)
