@@ -299,6 +299,7 @@ public class SuperAndGunTests : Game
         Steps(0.1f);
         Assert.Equal(Prefix + "SCEPTER_UTILITY_BOOST_NAME", utility.skillDef.skillName);
         AncientScepterItem.instance.SetHeld(shadow, false);
+        Steps(0.1f);
         Assert.Same(boost, utility.skillDef);
     }
 }

@@ -345,8 +345,10 @@ namespace UnityEngine
         static GameObject assetRoot;
         public static GameObject AssetRoot { get { if (!assetRoot) { assetRoot = new GameObject("AssetRoot"); assetRoot.SetActive(false); } return assetRoot; } }
 
+        // Objects destroyed between steps are gone before the next step's calls, as between Unity frames.
         public static void Step()
         {
+            DestroyDue();
             Time.time += Time.fixedDeltaTime; Time.fixedTime += Time.fixedDeltaTime;
             behaviours.RemoveAll(b => b.destroyed);
             var snap = behaviours.OrderBy(b => b.order).ToList();
@@ -365,6 +367,10 @@ namespace UnityEngine
                     var m = FindMethod(b.GetType(), n);
                     try { m?.Invoke(b, null); } catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
                 }
+            DestroyDue();
+        }
+        static void DestroyDue()
+        {
             foreach (var d in destroyQueue.ToArray())
                 if (d.Item2 <= Time.time + 1e-5f) { destroyQueue.Remove(d); if (d.Item1) d.Item1.DestroyNow(); }
         }
