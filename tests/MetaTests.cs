@@ -93,7 +93,7 @@ public class MetaTests : Game
 
         Kill(Enemy(new Vector3(0f, 0f, 20f), "FalseSonBossBody"), shadow);
         Assert.True(Owns(profile, FalseSonSkin, "Skins.Shadow.Alt2"));
-        Kill(Enemy(new Vector3(0f, 0f, 20f), "SolusHeartBody"), shadow);
+        Kill(Enemy(new Vector3(0f, 0f, 20f), "SolusHeartBody_Offering"), shadow);
         Assert.True(Owns(profile, SolusSkin, "Skins.Shadow.Alt3"));
 
         Run.Begin(DifficultyIndex.Hard);

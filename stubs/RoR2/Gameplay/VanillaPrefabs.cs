@@ -12,7 +12,7 @@ namespace RoR2
         {
             if (string.IsNullOrEmpty(path)) return null;
             string name = path.Substring(path.LastIndexOf('/') + 1).Replace(".prefab", "");
-            if (path.StartsWith("Prefabs/CharacterBodies/") && name.EndsWith("Body")) return Body(name);
+            if (path.StartsWith("Prefabs/CharacterBodies/") && name.Contains("Body")) return Body(name);
             switch (name)
             {
                 case "LemurianBigFireball": return Fireball(name, 3f, 25f);
