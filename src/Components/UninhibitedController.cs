@@ -186,7 +186,7 @@ namespace ShadowTheHedgehog.Components
 				warning = null;
 			}
 
-			if (warned)
+			if (warned && warning)
 			{
 				// The warning grows from 0 at 45 percent to 1 at 60 percent. It shortens the time
 				// between flashes from 0.9 s down to 0.22 s.

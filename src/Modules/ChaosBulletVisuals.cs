@@ -330,6 +330,8 @@ namespace ShadowTheHedgehog.Modules
             prefab.transform.localScale = gun.lossyScale;
             ParticleSystem sparks = MeshParticles(prefab.transform, mesh, ChaosSpearVisuals.yellowGlowMaterial);
 
+            // The duration can only be set on a stopped system; the burst is played once it is set up.
+            sparks.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
             var main = sparks.main;
             main.loop = false;
             main.duration = 0.2f;
@@ -343,6 +345,7 @@ namespace ShadowTheHedgehog.Modules
             // There is no continuous emission: one burst of 90 at start, under the cap of 120.
             emission.rateOverTime = 0f;
             emission.SetBursts(new[] { new ParticleSystem.Burst(0f, (short)90) });
+            sparks.Play();
 
             Light flashLight = prefab.AddComponent<Light>();
             flashLight.type = LightType.Point;

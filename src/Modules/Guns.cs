@@ -316,7 +316,7 @@ namespace ShadowTheHedgehog.Modules {
                 impact.blastRadius = all[Bazooka].blastRadius;
                 impact.blastDamageCoefficient = 1f; // damage is the gun's own coefficient; the blast grows in width, not power
                 impact.blastProcCoefficient = 1f;
-                impact.falloffModel = BlastAttack.FalloffModel.Buckshot;
+                impact.falloffModel = (BlastAttack.FalloffModel)3; // the model ShadowBazookaBlast gives each blast
             } else Log.Error("[Shadow] Locked and Loaded: bazooka rocket has no ProjectileImpactExplosion");
             // Added even when the impact explosion is missing, after the error above.
             ShadowBazookaBlast blast = rocket.AddComponent<ShadowBazookaBlast>();

@@ -115,8 +115,8 @@ namespace ShadowTheHedgehog.SkillStates {
                 return (bool)Modules.Assets.PowerBoostOverlay ? Modules.Assets.PowerBoostOverlay : base.GetOverlayMaterial();
             }
 
-            // When not power boosting, no overlay material is returned.
-            return null;
+            // otherwise return default
+            return base.GetOverlayMaterial();
         }
 
         public override GameObject GetAuraPrefab() {

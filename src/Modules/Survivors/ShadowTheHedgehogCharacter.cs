@@ -153,12 +153,14 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 
 		/// <summary>
 		/// Called when the parry force-unlock setting changes. When the setting is on, it grants
-		/// the achievement and unlock if missing. When off, it takes them back. Unlike ForceUnlock,
-		/// there is no check for a missing local profile here.
+		/// the achievement and unlock if missing. When off, it takes them back. It does nothing when
+		/// no local user profile exists.
 		/// </summary>
 		public static void UnlockParryConfig(object orig, EventArgs self) {
 			Log.Message("Unlock Parry Attempt");
 			UserProfile local = LocalUserManager.readOnlyLocalUsersList.FirstOrDefault(v => v != null)?.userProfile;
+			if (local == null)
+				return;
 			string unlockName = "GALDERIOSHADOWPARRYUNLOCKABLE";
 			if (Config.ForceUnlockParry().Value) {
 				if (!local.HasAchievement(unlockName)) {
@@ -225,12 +227,13 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 		}
 
 		/// <summary>
-		/// Same flow as the parry handler, for the mastery skin, and likewise without a
-		/// null-profile check.
+		/// Same flow as the parry handler, for the mastery skin.
 		/// </summary>
 		public static void UnlockMasteryConfig(object orig, EventArgs self) {
 			Log.Message("Unlock Mastery Attempt");
 			UserProfile local = LocalUserManager.readOnlyLocalUsersList.FirstOrDefault(v => v != null)?.userProfile;
+			if (local == null)
+				return;
 			string unlockName = "GALDERIOSHADOWMASTERYUNLOCKABLE";
 			if (Config.ForceUnlockMastery().Value) {
 				if (!local.HasAchievement(unlockName)) {

@@ -52,7 +52,7 @@ namespace RoR2
 
     public class BlastAttack
     {
-        public enum FalloffModel { None, Linear, SweetSpot, Buckshot }
+        public enum FalloffModel { None, Linear, SweetSpot }
         public struct HitPoint { public HurtBox hurtBox; public Vector3 hitPosition, hitNormal; public float distanceSqr; }
         public struct Result { public int hitCount; public HitPoint[] hitPoints; }
         public GameObject attacker, inflictor, impactEffect;
@@ -73,7 +73,6 @@ namespace RoR2
                 case FalloffModel.None: return 1f;
                 case FalloffModel.SweetSpot: return t <= 0.25f ? 1f : 0.5f;
                 case FalloffModel.Linear: return 1f - t;
-                case FalloffModel.Buckshot: return 1f - 0.75f * t;
                 default: return 1f - t * t;
             }
         }
