@@ -72,7 +72,7 @@ namespace ShadowTheHedgehog.Components
                 markBoostTokens = 0f;
             }
             // Each application refreshes every stack to 4 seconds, with at most 4 stacks.
-            Buffs.AddStackRefreshAll(victim, Buffs.chaosMarkDebuff, 4f, 4);
+            Buffs.AddStackRefreshAll(victim, Buffs.chaosMarkDebuff, StaticValues.chaosMarkDuration, StaticValues.chaosMarkMaxStacks);
         }
 
         int MarkStacks()
@@ -90,7 +90,7 @@ namespace ShadowTheHedgehog.Components
             if (!victim || victim != markedTarget) return 0f;
             // With 2 stacks and procScale 1 the draw cap is 1.5, limited further by what the pool
             // holds.
-            float drawn = Mathf.Min(0.75f * MarkStacks() * procScale, markBoostTokens);
+            float drawn = Mathf.Min(StaticValues.chaosMarkBoostPerHitPerStack * MarkStacks() * procScale, markBoostTokens);
             markBoostTokens -= drawn;
             return drawn;
         }
@@ -104,7 +104,7 @@ namespace ShadowTheHedgehog.Components
         public static bool UninhibitedReady(CharacterBody body)
         {
             return body && body.HasBuff(Buffs.chaosModeBuff) && !body.HasBuff(Buffs.uninhibitedBuff)
-                && ChaosTime(body) >= 18f;
+                && ChaosTime(body) >= StaticValues.uninhibitedRequiredChaosTime;
         }
 
         bool HasUninhibitedEquipped()
@@ -136,9 +136,7 @@ namespace ShadowTheHedgehog.Components
             bool uninhibited = body.HasBuff(Buffs.uninhibitedBuff);
             if (boostLogic)
             {
-                bool keeping = active || blast;
-                
-                if (keeping)
+                if (active || blast)
                 {
                     // The original drain is captured only on the first overriding tick, so later
                     // ticks cannot save the raised value.
@@ -175,9 +173,8 @@ namespace ShadowTheHedgehog.Components
                 else if (NetworkServer.active && boostLogic)
                 {
                     // Drain past the regen; the form ends once the meter is empty.
-                    float dt = Time.fixedDeltaTime;
                     // Removes regen plus 10 per second, so the meter falls by a net 10 per second.
-                    boostLogic.RemoveBoost((boostLogic.boostRegen + 10f) * dt);
+                    boostLogic.RemoveBoost((boostLogic.boostRegen + StaticValues.chaosModeBoostDrainPerSecond) * Time.fixedDeltaTime);
                     if (boostLogic.boostMeter <= 0f)
                     {
                         // Dropping active here lets the end-of-form cleanup below run on this same
@@ -210,17 +207,17 @@ namespace ShadowTheHedgehog.Components
             // Any tick without the buff resets the streak timer and the fight token pool to zero.
             chaosTime = active ? chaosTime + Time.fixedDeltaTime : 0f;
             // Refills at 3 per second up to a cap of 3, so an empty pool is full after 1 second.
-            fightBoostTokens = active ? Mathf.Min(3f,
-                fightBoostTokens + 3f * Time.fixedDeltaTime) : 0f;
-            float markStocks = 1f * MarkStacks();
+            fightBoostTokens = active ? Mathf.Min(StaticValues.chaosModeBoostPerSecondCap,
+                fightBoostTokens + StaticValues.chaosModeBoostPerSecondCap * Time.fixedDeltaTime) : 0f;
+            float markCap = StaticValues.chaosMarkCapPerSecondPerStack * MarkStacks();
             // The mark pool refills at its stack count per second, capped at that count; 3 stacks
             // reach 3 after 1 second.
-            markBoostTokens = active && markStocks > 0f
-                ? Mathf.Min(markStocks, markBoostTokens + markStocks * Time.fixedDeltaTime)
+            markBoostTokens = active && markCap > 0f
+                ? Mathf.Min(markCap, markBoostTokens + markCap * Time.fixedDeltaTime)
                 : 0f;
             // The previous-time check makes the flash fire once, on the tick the streak crosses 18
             // seconds.
-            if (prevTime < 18f && chaosTime >= 18f
+            if (prevTime < StaticValues.uninhibitedRequiredChaosTime && chaosTime >= StaticValues.uninhibitedRequiredChaosTime
                 && !uninhibited && HasUninhibitedEquipped())
                 ReadyFlash();
 
@@ -281,7 +278,7 @@ namespace ShadowTheHedgehog.Components
             }
 
             var model = body.modelLocator;
-            var model_transform = model ? model.modelTransform : null;
+            var modelTransform = model ? model.modelTransform : null;
 
             GameObject auraPrefab = chaosModeAuraEffect;
             if (auraPrefab)
@@ -303,11 +300,11 @@ namespace ShadowTheHedgehog.Components
             AddRedOutline();
 
             BurnEffectController.EffectParams flameParams = GetRedFireParams();
-            if (model_transform && flameParams != null)
+            if (modelTransform && flameParams != null)
             {
-                burnEffect = model_transform.gameObject.AddComponent<BurnEffectController>();
+                burnEffect = modelTransform.gameObject.AddComponent<BurnEffectController>();
                 burnEffect.effectType = flameParams;
-                burnEffect.target = model_transform.gameObject;
+                burnEffect.target = modelTransform.gameObject;
             }
 
         }

@@ -132,7 +132,7 @@ namespace ShadowTheHedgehog.Components
             if (!shouldShow) { wasReady = false; return; }
 
             float ratio = Mathf.Clamp01(ChaosModeController.ChaosTime(body)
-                / 18f);
+                / StaticValues.uninhibitedRequiredChaosTime);
             fill.fillAmount = ratio;
 
             bool ready = ratio >= 1f;

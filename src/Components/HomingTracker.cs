@@ -166,7 +166,7 @@ namespace ShadowTheHedgehog.Components
             if (trackingTarget != null)
             {
                 // A target within 8 units counts as close, which blocks the homing attack.
-                isTrackingTargetClose = 8f >= Mathf.Abs(Vector3.Magnitude(characterBody.transform.position - trackingTarget.transform.position));
+                isTrackingTargetClose = 8f >= Vector3.Magnitude(characterBody.transform.position - trackingTarget.transform.position);
             }
             else if (nearbyTarget != null)
             {
@@ -213,18 +213,17 @@ namespace ShadowTheHedgehog.Components
         public float MaxRange()
         {
             // The sprint multiplier is applied only when not sprinting, to match sprint speed.
-            float num = characterBody.moveSpeed * (characterBody.isSprinting ? 1f : characterBody.sprintingSpeedMultiplier);
-            float sprintBonus = characterBody.HasBuff(Modules.Buffs.chaosModeBuff)
-                ? (15f + num * 2.5f)
-                : (8f + num * 2f);
-            if (characterBody.HasBuff(Modules.Buffs.uninhibitedBuff)) sprintBonus *= 1.5f;
-            return sprintBonus;
+            float speed = characterBody.moveSpeed * (characterBody.isSprinting ? 1f : characterBody.sprintingSpeedMultiplier);
+            float range = characterBody.HasBuff(Modules.Buffs.chaosModeBuff)
+                ? (15f + speed * 2.5f)
+                : (Modules.StaticValues.homingBaseRange + speed * Modules.StaticValues.homingRangePerSpeed);
+            if (characterBody.HasBuff(Modules.Buffs.uninhibitedBuff)) range *= Modules.StaticValues.uninhibitedHomingRangeMultiplier;
+            return range;
         }
 
         public float Speed()
         {
-            float num = characterBody.moveSpeed * 5f * (characterBody.isSprinting ? 1f : characterBody.sprintingSpeedMultiplier);
-            return num;
+            return characterBody.moveSpeed * 5f * (characterBody.isSprinting ? 1f : characterBody.sprintingSpeedMultiplier);
         }
     }
 }

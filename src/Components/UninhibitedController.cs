@@ -22,7 +22,7 @@ namespace ShadowTheHedgehog.Components
 		private bool drainInitialized;
 
 		public const int stacksPerPercent = 10;
-		public static int MaxStacks => Mathf.RoundToInt(600f);
+		public static int MaxStacks => Mathf.RoundToInt(StaticValues.uninhibitedDrainCap * stacksPerPercent);
 
 		private static GameObject warningTemplate;
 		private static bool warningTemplateFailed;
@@ -62,7 +62,7 @@ namespace ShadowTheHedgehog.Components
 
 		public static UninhibitedController Get(CharacterBody body) => body ? body.GetComponent<UninhibitedController>() : null;
 		public bool Active => body && body.HasBuff(Buffs.uninhibitedBuff);
-		public float DrainPercent => body ? body.GetBuffCount(Buffs.uninhibitedDrainBuff) / 10f : 0;
+		public float DrainPercent => body ? body.GetBuffCount(Buffs.uninhibitedDrainBuff) / (float)stacksPerPercent : 0;
 
 		public const string loopSound = "Play_shadow_uninhibited_loop";
 		public const string loopStopSound = "Stop_shadow_uninhibited_loop";
@@ -122,10 +122,10 @@ namespace ShadowTheHedgehog.Components
 				modeTime += dt;
 				// The drain speeds up the longer the mode lasts. After 10 s it is 3 percent per
 				// second, which is 30 stacks per second at 10 stacks per percent.
-				float rate = 2 + 0.1f * modeTime;
+				float rate = StaticValues.uninhibitedDrainStart + StaticValues.uninhibitedDrainRampPerSecond * modeTime;
 				drain = Mathf.Min(MaxStacks, drain + rate * stacksPerPercent * dt);
 
-				float regainCap = 30;
+				float regainCap = StaticValues.uninhibitedRegainCapPerSecond * stacksPerPercent;
 				// Tokens refill to the cap of 30 within one second, so points can cancel at most
 				// 30 stacks, or 3 percent, in any short burst.
 				regainTokens = Mathf.Min(regainCap, regainTokens + regainCap * dt);
@@ -136,7 +136,7 @@ namespace ShadowTheHedgehog.Components
 				regainTokens = 0;
 				// Outside the mode the meter recovers at 20 stacks, or 2 percent, per second, and
 				// never goes below zero.
-				drain = Mathf.Max(0, drain - 20 * dt);
+				drain = Mathf.Max(0, drain - StaticValues.uninhibitedRecoveryPerSecond * stacksPerPercent * dt);
 			}
 
 			// The small offset keeps float noise from rounding a settled value up a whole stack;
@@ -172,7 +172,7 @@ namespace ShadowTheHedgehog.Components
 			UpdateActiveEffects(Active);
 
 			float percent = DrainPercent;
-			bool warned = Active && percent >= 45f;
+			bool warned = Active && percent >= StaticValues.uninhibitedWarningAt;
 			// The warning object exists only while the mode is active and the meter is at or above
 			// 45 percent. It is made once on entry and destroyed on exit.
 			if (warned && !warning)
@@ -190,7 +190,7 @@ namespace ShadowTheHedgehog.Components
 			{
 				// The warning grows from 0 at 45 percent to 1 at 60 percent. It shortens the time
 				// between flashes from 0.9 s down to 0.22 s.
-				float danger = Mathf.InverseLerp(45f, 60f, percent);
+				float danger = Mathf.InverseLerp(StaticValues.uninhibitedWarningAt, StaticValues.uninhibitedDrainCap, percent);
 				pulseTimer -= Time.deltaTime;
 				if (pulseTimer <= 0)
 				{

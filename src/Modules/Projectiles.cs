@@ -38,10 +38,10 @@ namespace ShadowTheHedgehog.Modules {
 			AddProjectile(superSonicBoomPrefab);
 			AddProjectile(superMeleePunchProjectilePrefab);
 			AddProjectile(superMeleeKickProjectilePrefab);
-			foreach (GameObject obj in chaosSpearPrefabs)
-				AddProjectile(obj);
-			foreach (GameObject obj in superChaosSpearPrefabs)
-				AddProjectile(obj);
+			foreach (GameObject prefab in chaosSpearPrefabs)
+				AddProjectile(prefab);
+			foreach (GameObject prefab in superChaosSpearPrefabs)
+				AddProjectile(prefab);
 
 			// Null entries are skipped inside ClearGhostReference.
 			foreach (GameObject go in new GameObject[] { sonicBoomPrefab, superSonicBoomPrefab,
@@ -95,7 +95,7 @@ namespace ShadowTheHedgehog.Modules {
 
 			var buffComponent = sonicBoomPrefab.AddComponent<ProjectileInflictTimedBuff>();
 			buffComponent.buffDef = Buffs.sonicBoomDebuff;
-			buffComponent.duration = 5f;
+			buffComponent.duration = StaticValues.sonicBoomDebuffDuration;
 
 			ProjectileController projectileController = sonicBoomPrefab.GetComponent<ProjectileController>();
 			// If the bundle lacks the asset, the ghost cloned from the base prefab is kept.
@@ -160,9 +160,9 @@ namespace ShadowTheHedgehog.Modules {
 			for (int i = 0; i < 3; i++) {
 				// Levels 1 and 2 use 0.4 and level 3 uses 2; super variants are 1.5 times larger,
 				// giving 0.6 and 3.
-				float scale = i == 2 ? 2f : 0.4f;
+				float scale = i == 2 ? StaticValues.chaosSpearLevel3Size : StaticValues.chaosSpearBaseSize;
 				chaosSpearPrefabs[i] = CreateChaosSpear("ShadowChaosSpearL" + (i + 1), i, scale);
-				superChaosSpearPrefabs[i] = CreateChaosSpear("ShadowSuperChaosSpearL" + (i + 1), i, scale * 1.5f, true);
+				superChaosSpearPrefabs[i] = CreateChaosSpear("ShadowSuperChaosSpearL" + (i + 1), i, scale * StaticValues.superChaosSpearSizeMultiplier, true);
 			}
 		}
 		static GameObject CreateChaosSpear(string name, int level, float size, bool homing = false) {
@@ -179,9 +179,9 @@ namespace ShadowTheHedgehog.Modules {
 			// Set after the Generic assignment, which replaces the whole damage type value.
 			projectileDamage.damageType.damageSource = DamageSource.Secondary;
 
-			projectileSimple.desiredForwardSpeed = 150f;
+			projectileSimple.desiredForwardSpeed = StaticValues.chaosSpearSpeed;
 			// At 150 units per second, 0.9 s gives a reach of about 135 units.
-			projectileSimple.lifetime = 0.9f;
+			projectileSimple.lifetime = StaticValues.chaosSpearLifetime;
 			projectileSimple.enableVelocityOverLifetime = false;
 			projectileSimple.lifetimeExpiredEffect = null;
 
@@ -200,8 +200,8 @@ namespace ShadowTheHedgehog.Modules {
 			projectileController.allowPrediction = true; // allow client predictions
 			// Level 3 uses the red ghost and the others yellow; super spears share these ghosts.
 			// If a ghost is null, the cloned one stays.
-			GameObject wispGhost = level == 2 ? ChaosSpearVisuals.redGhost : ChaosSpearVisuals.yellowGhost;
-			if (wispGhost) projectileController.ghostPrefab = wispGhost;
+			GameObject spearGhost = level == 2 ? ChaosSpearVisuals.redGhost : ChaosSpearVisuals.yellowGhost;
+			if (spearGhost) projectileController.ghostPrefab = spearGhost;
 
 			var holder = projectile.AddComponent<DamageAPI.ModdedDamageTypeHolderComponent>();
 			// DamageTypes.chaosSpearLevel is indexed by the same level, so it needs three entries.
@@ -214,8 +214,8 @@ namespace ShadowTheHedgehog.Modules {
 				if (!projectile.GetComponent<ProjectileTargetComponent>())
 					projectile.AddComponent<ProjectileTargetComponent>();
 				var targetFinder = projectile.AddComponent<ProjectileDirectionalTargetFinder>();
-				targetFinder.lookRange = 60f;
-				targetFinder.lookCone = 35f;
+				targetFinder.lookRange = StaticValues.superChaosSpearHomingRange;
+				targetFinder.lookCone = StaticValues.superChaosSpearHomingCone;
 				targetFinder.targetSearchInterval = 0.1f;
 				// Keeps searching every 0.1 s even with a target, so the spear can switch to a
 				// better one inside the 60-unit range and 35-degree cone.
@@ -228,7 +228,7 @@ namespace ShadowTheHedgehog.Modules {
 				var steerTowardTarget = projectile.AddComponent<ProjectileSteerTowardTarget>();
 				// At 540 degrees per second, a spear can turn up to 486 degrees within its 0.9 s
 				// lifetime.
-				steerTowardTarget.rotationSpeed = 540f;
+				steerTowardTarget.rotationSpeed = StaticValues.superChaosSpearTurnSpeed;
 				steerTowardTarget.yAxisOnly = false;
 			}
 

@@ -94,12 +94,12 @@ namespace ShadowTheHedgehog.Modules
 			// This text is shared by the normal and super melee descriptions. Only the launch
 			// weight class and the super projectile line differ, so damage figures need changing
 			// only here.
-			string meleeLore = "Melee nearby enemies dealing <style=cIsDamage>200% damage</style>. Every 5th hit deals <style=cIsDamage>600% damage</style>. Targeting an enemy in the distance will use the <style=cIsUtility>Homing Attack</style>, dealing <style=cIsDamage>600% damage</style>.";
-			LanguageAPI.Add(prefix + "PRIMARY_MELEE_DESCRIPTION", meleeLore + " This move can <style=cIsUtility>launch</style> lightweight enemies.");
+			string meleeDescription = "Melee nearby enemies dealing <style=cIsDamage>200% damage</style>. Every 5th hit deals <style=cIsDamage>600% damage</style>. Targeting an enemy in the distance will use the <style=cIsUtility>Homing Attack</style>, dealing <style=cIsDamage>600% damage</style>.";
+			LanguageAPI.Add(prefix + "PRIMARY_MELEE_DESCRIPTION", meleeDescription + " This move can <style=cIsUtility>launch</style> lightweight enemies.");
 			// Super-form names and emphasised phrases go through SuperFormText, which returns the
 			// styled string inserted into each token.
 			LanguageAPI.Add(prefix + "SUPER_PRIMARY_MELEE_NAME", HedgehogUtils.Helpers.SuperFormText("Super Melee"));
-			LanguageAPI.Add(prefix + "SUPER_PRIMARY_MELEE_DESCRIPTION", meleeLore + " This move can <style=cIsUtility>launch</style> " + HedgehogUtils.Helpers.SuperFormText("mediumweight") + " enemies.\n" + HedgehogUtils.Helpers.SuperFormText("Every close range attack fires a projectile dealing 50% of the attack's damage."));
+			LanguageAPI.Add(prefix + "SUPER_PRIMARY_MELEE_DESCRIPTION", meleeDescription + " This move can <style=cIsUtility>launch</style> " + HedgehogUtils.Helpers.SuperFormText("mediumweight") + " enemies.\n" + HedgehogUtils.Helpers.SuperFormText("Every close range attack fires a projectile dealing 50% of the attack's damage."));
 			#endregion
 
 			#region Secondary
@@ -208,7 +208,7 @@ namespace ShadowTheHedgehog.Modules
 			// The tap and hold halves sit on separate lines, split by the \n in the string.
 			LanguageAPI.Add(prefix + "SPECIAL_GRAND_SLAM_DESCRIPTION",
 				$"<style=cIsUtility>Tap</style>: <style=cIsDamage>Chaos Mode</style>. <style=cIsUtility>Cleanse</style> debuffs and gain <style=cIsDamage>several buffs</style> while your <style=cIsUtility>Boost meter drains</style>.\n" +
-				$"<style=cIsUtility>Hold</style>: <style=cIsDamage>Chaos Blast</style>. Become <style=cIsUtility>invincible</style> and unleash an explosion dealing <style=cIsDamage>200% damage</style> every {0.25f}s. Spends the whole meter: the fuller it is, the bigger and stronger the blast.");
+				$"<style=cIsUtility>Hold</style>: <style=cIsDamage>Chaos Blast</style>. Become <style=cIsUtility>invincible</style> and unleash an explosion dealing <style=cIsDamage>200% damage</style> every {StaticValues.chaosBlastTickInterval}s. Spends the whole meter: the fuller it is, the bigger and stronger the blast.");
 
 			LanguageAPI.Add(prefix + "SUPER_SPECIAL_GRAND_SLAM_NAME", HedgehogUtils.Helpers.SuperFormText("Chaos Control"));
 			LanguageAPI.Add(prefix + "SUPER_SPECIAL_GRAND_SLAM_DESCRIPTION", "<style=cIsUtility>Stop time</style> for every enemy within <style=cIsUtility>40m</style> for <style=cIsUtility>5s</style>. " +

@@ -63,7 +63,7 @@ namespace ShadowTheHedgehog.SkillStates
                         maxPitch = 70f,
                         minPitch = -70f,
                         pivotVerticalOffset = 1.1f,
-                        idealLocalCameraPos = new Vector3(0f, 2f, isSuper ? -38f : -26f),
+                        idealLocalCameraPos = new Vector3(0f, 2f, isSuper ? StaticValues.superChaosBlastCameraDistance : StaticValues.chaosBlastCameraDistance),
                         wallCushion = 0.1f
                     },
                     priority = 2
@@ -117,7 +117,7 @@ namespace ShadowTheHedgehog.SkillStates
             }
 
             characterBody.bodyFlags |= CharacterBody.BodyFlags.IgnoreFallDamage;
-            SetResistance(0.8f);
+            SetResistance(StaticValues.chaosBlastChargeResistance);
 
             PlayAnimation("FullBody, Override", "ParryEnter");
             ShadowAnimator.Play(GetModelTransform(), "Shadow_ChaosBlastCharge", false, false, true, 1f, true);
@@ -152,7 +152,7 @@ namespace ShadowTheHedgehog.SkillStates
             if (phase == Phase.Charging)
             {
                 // The indicator grows from 0.5 to the start radius over the charge time.
-                UpdateAreaIndicator(Mathf.Lerp(0.5f, StartRadius(), Mathf.Clamp01(phaseTimer / 1.5f)));
+                UpdateAreaIndicator(Mathf.Lerp(0.5f, StartRadius(), Mathf.Clamp01(phaseTimer / StaticValues.chaosBlastChargeTime)));
 
                 chargeEffectTimer += Time.fixedDeltaTime;
                 if (chargeEffectTimer >= 0.5f)
@@ -161,29 +161,29 @@ namespace ShadowTheHedgehog.SkillStates
                     SpawnChargeEffect();
                 }
 
-                if (phaseTimer >= 1.5f)
+                if (phaseTimer >= StaticValues.chaosBlastChargeTime)
                 {
                     phase = Phase.Exploding;
                     phaseTimer = 0f;
                     // Starting at the interval makes the first blast fire on the first exploding
                     // tick.
-                    tickTimer = 0.25f;
+                    tickTimer = StaticValues.chaosBlastTickInterval;
                     Util.PlaySound("Play_shadow_chaosblast_explosion", gameObject);
                 }
 
                 return;
             }
 
-            float expansion = Mathf.Clamp01(phaseTimer / 2.5f);
+            float expansion = Mathf.Clamp01(phaseTimer / StaticValues.chaosBlastDuration);
             // Resistance fades from 0.8 to 0 over the first 0.6 s of the explosion.
-            SetResistance(0.8f * (1f - Mathf.Clamp01(phaseTimer / 0.6f)));
+            SetResistance(StaticValues.chaosBlastChargeResistance * (1f - Mathf.Clamp01(phaseTimer / StaticValues.chaosBlastResistanceFadeTime)));
             UpdateAreaIndicator(CurrentRadius(expansion));
 
             tickTimer += Time.fixedDeltaTime;
-            if (tickTimer >= 0.25f)
+            if (tickTimer >= StaticValues.chaosBlastTickInterval)
             {
                 // Subtracting instead of resetting keeps the 0.25 s cadence from drifting.
-                tickTimer -= 0.25f;
+                tickTimer -= StaticValues.chaosBlastTickInterval;
                 float radius = CurrentRadius(expansion);
                 SpawnExplosionEffect(radius);
 
@@ -194,7 +194,7 @@ namespace ShadowTheHedgehog.SkillStates
             }
 
             // Only the authority ends the state; other peers follow the networked state change.
-            if (isAuthority && phaseTimer >= 2.5f)
+            if (isAuthority && phaseTimer >= StaticValues.chaosBlastDuration)
             {
                 outer.SetNextStateToMain();
             }
@@ -202,12 +202,12 @@ namespace ShadowTheHedgehog.SkillStates
 
         private float SizeMultiplier()
         {
-            return isSuper ? 2f : 1f;
+            return isSuper ? StaticValues.superChaosBlastSizeMultiplier : 1f;
         }
 
         private float StartRadius()
         {
-            return 4f * SizeMultiplier();
+            return StaticValues.chaosBlastStartRadius * SizeMultiplier();
         }
 
         /// <summary>
@@ -218,20 +218,20 @@ namespace ShadowTheHedgehog.SkillStates
         {
             return (power < 0.5f
                 ? 25f * Mathf.Lerp(0.3f, 1f, power)
-                : Mathf.Lerp(22f, 32f, (power - 0.5f) / 0.5f)) * SizeMultiplier();
+                : Mathf.Lerp(22f, StaticValues.chaosBlastMaxRadius, (power - 0.5f) / 0.5f)) * SizeMultiplier();
         }
 
         private float CurrentRadius(float t)
         {
             // The radius reaches its maximum at 40% of the expansion (1 s) and then holds.
-            float initial = Mathf.Clamp01(t / 0.4f);
-            return Mathf.Lerp(StartRadius(), MaxRadius(), initial);
+            float growth = Mathf.Clamp01(t / StaticValues.chaosBlastGrowFraction);
+            return Mathf.Lerp(StartRadius(), MaxRadius(), growth);
         }
 
         private void FireTick(float radius)
         {
             // Example: power 0.5 gives 0.65, so each tick does 1.3× damage, or 2.6× when super.
-            float powerScale = Mathf.Lerp(0.3f, 1f, power) * (isSuper ? 2f : 1f);
+            float powerScale = Mathf.Lerp(StaticValues.chaosBlastMinPowerScale, 1f, power) * (isSuper ? StaticValues.superChaosBlastDamageMultiplier : 1f);
 
             BlastAttack attack = new BlastAttack
             {
@@ -240,11 +240,11 @@ namespace ShadowTheHedgehog.SkillStates
                 teamIndex = GetTeam(),
                 position = origin,
                 radius = radius,
-                baseDamage = 2f * powerScale * damageStat,
+                baseDamage = StaticValues.chaosBlastTickDamageCoefficient * powerScale * damageStat,
                 baseForce = 0f,
                 bonusForce = Vector3.zero,
                 crit = RollCrit(),
-                procCoefficient = 0.5f,
+                procCoefficient = StaticValues.chaosBlastProcCoefficient,
                 falloffModel = BlastAttack.FalloffModel.None,
                 damageColorIndex = DamageColorIndex.Default,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
@@ -291,7 +291,7 @@ namespace ShadowTheHedgehog.SkillStates
                 return;
             }
 
-            int count = isSuper ? 6 : 3;
+            int count = isSuper ? 6 : StaticValues.chaosBlastExplosionsPerTick;
 
             for (int i = 0; i < count; i++)
             {
@@ -305,7 +305,7 @@ namespace ShadowTheHedgehog.SkillStates
                     position = origin;
                 }
 
-                float scale = Mathf.Lerp(4f, 8f, UnityEngine.Random.value) * (isSuper ? 1.5f : 1f);
+                float scale = Mathf.Lerp(StaticValues.chaosBlastExplosionMinSize, StaticValues.chaosBlastExplosionMaxSize, UnityEngine.Random.value) * (isSuper ? 1.5f : 1f);
                 EffectManager.SpawnEffect(Assets.chaosBlastExplosionEffect, new EffectData
                 {
                     origin = position,
@@ -324,7 +324,7 @@ namespace ShadowTheHedgehog.SkillStates
                 }
 
                 areaIndicator.transform.position = origin;
-                areaIndicator.transform.localScale = Vector3.one * radius * 1f;
+                areaIndicator.transform.localScale = Vector3.one * radius * StaticValues.chaosBlastIndicatorScale;
                 // Wrapped at 360 so the angle stays small over long runs.
                 indicatorSpin = (indicatorSpin + indicatorSpinSpeed * Time.fixedDeltaTime) % 360f;
                 areaIndicator.transform.rotation = Quaternion.AngleAxis(indicatorSpin, indicatorSpinAxis);
