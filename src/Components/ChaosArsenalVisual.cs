@@ -47,7 +47,7 @@ namespace ShadowTheHedgehog.Components {
             if (!body || !gun) return null;
 
             //Each arsenal gun is rendered in the orange Super Shadow overlay
-            Material mat = gun.GetComponent<ShadowGunVisual>().GunMaterial();
+            Material mat = gun.GunMaterial();
             Material summonMat = HedgehogUtils.Assets.superFormOverlay;
             // Clamped so a very small or very large hand scale still gives visible guns.
             float size = Mathf.Clamp(gun.HandScale, 0.25f, 4f);
@@ -139,7 +139,7 @@ namespace ShadowTheHedgehog.Components {
         Vector3 AimTarget(FloatingGun gun) {
             HurtBox t = targets[gun.index];
             // The bazooka always aims at the aim point and ignores any target it is handed.
-            if (gun.index != 3 && t) return t.transform.position;
+            if (gun.index != Modules.Guns.Bazooka && t) return t.transform.position;
             return aimPoint;
         }
 
@@ -205,9 +205,9 @@ namespace ShadowTheHedgehog.Components {
             }
 
             age += Time.deltaTime;
-            float chase = Time.deltaTime;
+            float dt = Time.deltaTime;
 
-            FloatingGun bazooka = guns[3];
+            FloatingGun bazooka = guns[Modules.Guns.Bazooka];
             foreach (FloatingGun g in guns) {
                 if (g == null || g.gone || !g.pivot) continue;
 
@@ -230,7 +230,7 @@ namespace ShadowTheHedgehog.Components {
                 Vector3 rest = SlotPosition(g);
 
                 //Cross Bazooka start, this gun flies into the bazooka slot, shrinking as it goes
-                if (gatherStart >= 0f && g.index != 3 && bazooka != null && bazooka.pivot) {
+                if (gatherStart >= 0f && g.index != Modules.Guns.Bazooka && bazooka != null && bazooka.pivot) {
                     float p = Mathf.Clamp01((age - gatherStart) / gatherDuration);
                     float eased = p * p; //accelerates as it is pulled in
                     rest = Vector3.Lerp(rest, bazooka.pivot.position, eased);
@@ -247,24 +247,24 @@ namespace ShadowTheHedgehog.Components {
                 }
 
                 //Guns joining the bazooka make it bigger
-                if (g.index == 3) scale *= 1f + bazookaBoost;
+                if (g.index == Modules.Guns.Bazooka) scale *= 1f + bazookaBoost;
 
                 //Chase: ease toward the target spot so the guns follow on a lag
-                float follow = 1f - Mathf.Exp(-14f * chase);
+                float follow = 1f - Mathf.Exp(-14f * dt);
                 // Snaps to the slot on the first frames so a new gun does not slide in from where
                 // it was created.
-                g.pivot.position = Vector3.Lerp(g.pivot.position, rest, t < chase * 2f ? 1f : follow);
+                g.pivot.position = Vector3.Lerp(g.pivot.position, rest, t < dt * 2f ? 1f : follow);
 
                 //Aim at whoever it was handed, else the aim point, chases too
                 Vector3 to = AimTarget(g) - g.pivot.position;
                 if (to.sqrMagnitude > 0.01f)
                     g.aimDirection = Vector3.Slerp(g.aimDirection, to.normalized,
-                        1f - Mathf.Exp(-20f * chase)).normalized;
+                        1f - Mathf.Exp(-20f * dt)).normalized;
 
                 Quaternion look = Util.QuaternionSafeLookRotation(g.aimDirection, Vector3.up);
 
                 //Firing kick, tilting the barrel up and pushing the gun back, decaying after each pull
-                g.kick = Mathf.MoveTowards(g.kick, 0f, chase * 6f);
+                g.kick = Mathf.MoveTowards(g.kick, 0f, dt * 6f);
                 look *= Quaternion.Euler(-25f * g.kick, 0f, 0f);
 
                 // meshToAim is applied last so the mesh's barrel lines up with the aim rotation.

@@ -89,7 +89,7 @@ namespace ShadowTheHedgehog.Components
         // Mesh index of the emptied bazooka, swapped in when it is tossed away.
         const int emptyBazookaMesh = 5;
 
-        UnityEngine.Material materialSource;  // body material the gun material was copied from; rebuilt when it changes
+        Material materialSource;  // body material the gun material was copied from; rebuilt when it changes
 
         /// <summary>
         /// Returns null when loading failed or the index is out of range, so callers must handle a
@@ -144,7 +144,7 @@ namespace ShadowTheHedgehog.Components
                 // Skips renderers whose bone list does not match the bind poses, since bone
                 // lookups by index would then be misaligned.
                 if (smr.bones == null || !smr.sharedMesh || smr.sharedMesh.bindposes.Length != smr.bones.Length) continue;
-                if (Array.Exists(smr.bones, (Transform b) => b && b.name == "Hips") == false) continue;
+                if (!Array.Exists(smr.bones, (Transform b) => b && b.name == "Hips")) continue;
                 Transform candidate = Array.Find(smr.bones, (Transform b) => b && b.name == "Hand_L");
                 if (!candidate) continue;
                 // The first usable renderer is kept as a fallback, but an active one replaces it;
@@ -252,7 +252,7 @@ namespace ShadowTheHedgehog.Components
             }
             // Gun 3 is treated as the bazooka; its mesh is swapped for the empty one only when
             // that mesh index exists.
-            if (currentGun == 3 && meshes != null && meshes.Length > emptyBazookaMesh)
+            if (currentGun == Guns.Bazooka && meshes != null && meshes.Length > emptyBazookaMesh)
             {
                 MeshFilter filter = gun.GetComponent<MeshFilter>();
                 if (filter) filter.sharedMesh = meshes[emptyBazookaMesh];  // the spent bazooka
@@ -293,7 +293,7 @@ namespace ShadowTheHedgehog.Components
             rb.velocity = velocity;
             rb.angularVelocity = spin;
             // Thrown guns always clean themselves up after 2.5 seconds whether or not they land.
-            UnityEngine.Object.Destroy(gun, 2.5f);
+            Destroy(gun, 2.5f);
         }
 
         // World points for effects; false when there's no gun out.
@@ -323,7 +323,7 @@ namespace ShadowTheHedgehog.Components
         // A case kicked out to the side as the weapon cycles, flying away and destroying itself.
         public void EjectCasing()
         {
-            if (currentGun < 0 || currentGun == 3 || !ShadowVisible()) return;  // bazooka is a missile, not a case
+            if (currentGun < 0 || currentGun == Guns.Bazooka || !ShadowVisible()) return;  // bazooka is a missile, not a case
             if (!GetGunPoints(out Vector3 eject, out Vector3 muzzle)) return;
             Vector3 forward = (muzzle - eject).normalized;
             // A perpendicular to both the gun's forward axis and the barrel line gives the
@@ -331,10 +331,10 @@ namespace ShadowTheHedgehog.Components
             Vector3 side = Vector3.Cross(current.transform.forward, forward).normalized;
             if (Vector3.Dot(side, eject - (bodyRenderer ? bodyRenderer.bounds.center : transform.position)) < 0f) side = -side;  // outward, away from the body
             float scale = hand ? hand.lossyScale.x : 1f;
-            bool shell = currentGun == 1;
+            bool shell = currentGun == Guns.Shotgun;
             // Sizes per gun index are scaled by hand scale, e.g. gun 1 at hand scale 2 gives size
             // 0.4 and length 0.18.
-            float size = scale * (currentGun == 0 ? 0.13f : currentGun == 1 ? 0.2f : currentGun == 2 ? 0.16f : 0.22f);
+            float size = scale * (currentGun == Guns.Pistol ? 0.13f : currentGun == Guns.Shotgun ? 0.2f : currentGun == Guns.Rifle ? 0.16f : 0.22f);
             float length = size * (shell ? 0.45f : 0.35f);
             GameObject casing = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
             casing.name = "ShadowGunCasing";
@@ -455,7 +455,7 @@ namespace ShadowTheHedgehog.Components
             // Hide without a toss destroys the held gun; the tossed gun is no longer held and is
             // destroyed separately.
             Hide(false);
-            if (tossing) UnityEngine.Object.Destroy(tossing);
+            if (tossing) Destroy(tossing);
         }
     }
 }

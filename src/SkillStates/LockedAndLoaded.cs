@@ -64,7 +64,7 @@ namespace ShadowTheHedgehog.SkillStates {
         /// with -1 for both.
         /// </summary>
         private void ArsenalEnter() {
-            if ((bool)controller) {
+            if (controller) {
                 controller.heldGun = -1;
                 controller.ammo = -1;
                 controller.lastShotTime = Time.time;
@@ -72,10 +72,10 @@ namespace ShadowTheHedgehog.SkillStates {
             // Each gun's first shot is offset by 0.03s times its index, so the guns open in a
             // short ripple once the barrage starts rather than firing on the same tick.
             for (int i = 0; i < arsenalTimers.Length; i++) arsenalTimers[i] = i * 0.03f;
-            Util.PlaySound("Play_shadow_gun_equip", gameObject);
+            Util.PlaySound(Guns.equipSound, gameObject);
             arsenalVisual = ChaosArsenalVisual.Create(characterBody, GetModelTransform());
             ArsenalAim(out Vector3 point, out Vector3 dir);
-            if ((bool)arsenalVisual) arsenalVisual.SetAim(point, dir);
+            if (arsenalVisual) arsenalVisual.SetAim(point, dir);
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace ShadowTheHedgehog.SkillStates {
         }
 
         private void ArsenalUpdate() {
-            if ((bool)arsenalVisual) {
+            if (arsenalVisual) {
                 ArsenalAim(out Vector3 point, out Vector3 dir);
                 arsenalVisual.SetAim(point, dir);
             }
@@ -103,7 +103,7 @@ namespace ShadowTheHedgehog.SkillStates {
         /// </summary>
         private void ArsenalFixedUpdate() {
             float dt = Time.fixedDeltaTime;
-            if ((bool)characterBody) characterBody.SetAimTimer(0.2f);
+            if (characterBody) characterBody.SetAimTimer(0.2f);
             arsenalRetargetTimer -= dt;
             if (arsenalRetargetTimer <= 0f) {
                 arsenalRetargetTimer = 0.25f;
@@ -129,8 +129,8 @@ namespace ShadowTheHedgehog.SkillStates {
             }
             if (!arsenalGathered && fixedAge >= arsenalBarrageEnd) {
                 arsenalGathered = true;
-                if ((bool)arsenalVisual) arsenalVisual.Gather(arsenalGatherTime);
-                Util.PlaySound("Play_shadow_gun_equip", gameObject);
+                if (arsenalVisual) arsenalVisual.Gather(arsenalGatherTime);
+                Util.PlaySound(Guns.equipSound, gameObject);
             }
             if (!arsenalFired && fixedAge >= arsenalFinaleTime) {
                 arsenalFired = true;
@@ -168,7 +168,7 @@ namespace ShadowTheHedgehog.SkillStates {
                 arsenalTargets[2] = fallback;
                 arsenalTargets[4] = found.OrderByDescending(h => h.healthComponent.fullCombinedHealth).First();
             }
-            if ((bool)arsenalVisual) {
+            if (arsenalVisual) {
                 for (int i = 0; i < arsenalTargets.Length; i++) arsenalVisual.SetTarget(i, arsenalTargets[i]);
             }
         }
@@ -187,16 +187,14 @@ namespace ShadowTheHedgehog.SkillStates {
             }
             HurtBox target = arsenalTargets[g];
             if (target) {
-                Vector3 d = target.transform.position - muzzle;
-                shotDir = d.normalized;
+                shotDir = (target.transform.position - muzzle).normalized;
             } else {
-                ArsenalAim(out Vector3 aimPoint, out Vector3 aimDir);
-                Vector3 d = aimPoint - muzzle;
-                shotDir = d.normalized;
+                ArsenalAim(out Vector3 aimPoint, out _);
+                shotDir = (aimPoint - muzzle).normalized;
             }
             Util.PlaySound(def.fireSound, gameObject);
-            if ((bool)Guns.superMuzzleFlash) EffectManager.SpawnEffect(Guns.superMuzzleFlash, new EffectData { origin = muzzle, rotation = Util.QuaternionSafeLookRotation(shotDir) }, false);
-            if ((bool)arsenalVisual) arsenalVisual.Kick(g, ag.kick);
+            if (Guns.superMuzzleFlash) EffectManager.SpawnEffect(Guns.superMuzzleFlash, new EffectData { origin = muzzle, rotation = Util.QuaternionSafeLookRotation(shotDir) }, false);
+            if (arsenalVisual) arsenalVisual.Kick(g, ag.kick);
             // Sound, flash and gun kick play on every client. Only the authority fires the bullet,
             // so damage is not applied twice.
             if (!isAuthority) return;
@@ -230,27 +228,27 @@ namespace ShadowTheHedgehog.SkillStates {
         }
 
         private void ArsenalFinale() {
-            ArsenalAim(out Vector3 origin, out Vector3 dir);
-            Vector3 muzzle, p0;
-            // The muzzle comes from slot 3. p0 is read back but not used.
-            if (!arsenalVisual || !arsenalVisual.GetMuzzle(3, out muzzle, out p0)) {
+            ArsenalAim(out Vector3 aimPoint, out Vector3 dir);
+            Vector3 muzzle;
+            // The muzzle comes from the bazooka slot; its direction is not used.
+            if (!arsenalVisual || !arsenalVisual.GetMuzzle(Guns.Bazooka, out muzzle, out _)) {
                 Ray ray = GetAimRay();
                 muzzle = ray.origin;
             }
             // When the aim point is within 1 unit of the muzzle, the normalized difference would
             // be unstable, so the raw aim direction is used instead.
-            Vector3 rocket = (origin - muzzle).sqrMagnitude > 1f ? (origin - muzzle).normalized : dir;
-            Util.PlaySound(Guns.all[3].fireSound, gameObject);
-            if ((bool)Guns.superDissolveFlash) EffectManager.SpawnEffect(Guns.superDissolveFlash, new EffectData { origin = muzzle }, false);
-            if ((bool)arsenalVisual) arsenalVisual.Kick(3, 1.6f);
+            Vector3 rocketDir = (aimPoint - muzzle).sqrMagnitude > 1f ? (aimPoint - muzzle).normalized : dir;
+            Util.PlaySound(Guns.all[Guns.Bazooka].fireSound, gameObject);
+            if (Guns.superDissolveFlash) EffectManager.SpawnEffect(Guns.superDissolveFlash, new EffectData { origin = muzzle }, false);
+            if (arsenalVisual) arsenalVisual.Kick(Guns.Bazooka, 1.6f);
             ShakeEmitter.CreateSimpleShakeEmitter(muzzle, new Wave { amplitude = 1.2f, frequency = 25f }, 0.4f, 40f, true);
-            if (isAuthority && (bool)Guns.arsenalMissile) {
-                ProjectileManager.instance.FireProjectile(Guns.arsenalMissile, muzzle, Util.QuaternionSafeLookRotation(rocket), gameObject, damageStat * arsenalMissileDamage, arsenalMissileForce, RollCrit());
+            if (isAuthority && Guns.arsenalMissile) {
+                ProjectileManager.instance.FireProjectile(Guns.arsenalMissile, muzzle, Util.QuaternionSafeLookRotation(rocketDir), gameObject, damageStat * arsenalMissileDamage, arsenalMissileForce, RollCrit());
             }
         }
 
         private void ArsenalExit() {
-            if ((bool)arsenalVisual) arsenalVisual.DissolveAll();
+            if (arsenalVisual) arsenalVisual.DissolveAll();
             Discard();
         }
 
@@ -261,7 +259,7 @@ namespace ShadowTheHedgehog.SkillStates {
             // OnDeserialize.
             if (isAuthority) arsenal = IsSuper();
             if (arsenal) { ArsenalEnter(); return; }
-            if (isAuthority && (bool)controller) {
+            if (isAuthority && controller) {
                 gunIndex = controller.NextGun;
                 ammo = Guns.all[gunIndex].magazine;
                 controller.ammo = ammo;
@@ -270,20 +268,20 @@ namespace ShadowTheHedgehog.SkillStates {
             // clamped to gun 0 before Guns.all is indexed.
             if (gunIndex < 0) gunIndex = 0;
             gun = Guns.all[gunIndex];
-            if ((bool)controller) {
+            if (controller) {
                 controller.heldGun = gunIndex;
                 controller.lastShotTime = Time.time;
             }
             // A 0.2s delay after equip before the first shot can fire.
-            fireTimer = 0.2f;
+            fireTimer = Guns.equipTime;
 
             if (gun.weakPoints && isAuthority) {
                 weakPointViewer = ShadowWeakPointViewer.Create(characterBody);
             }
 
-            Util.PlaySound("Play_shadow_gun_equip", gameObject);
+            Util.PlaySound(Guns.equipSound, gameObject);
             ShadowGunVisual visual = ShadowGunVisual.Get(GetModelTransform());
-            if ((bool)visual) visual.Show(gunIndex);
+            if (visual) visual.Show(gunIndex);
         }
 
         public override void FixedUpdate() {
@@ -302,11 +300,11 @@ namespace ShadowTheHedgehog.SkillStates {
                 return;
             }
             // The gun is put away after 10s without a shot.
-            if (idleTimer >= 10f) {
+            if (idleTimer >= Guns.idleDiscardTime) {
                 outer.SetNextStateToMain();
                 return;
             }
-            if ((bool)controller && Time.time - controller.lastShotTime < 1.5f) {
+            if (controller && Time.time - controller.lastShotTime < 1.5f) {
                 characterBody.SetAimTimer(0.2f);
             }
 
@@ -318,7 +316,7 @@ namespace ShadowTheHedgehog.SkillStates {
 
             // While an automatic gun is held down, the shooting lock is pushed 0.1s ahead each
             // tick, so it never lapses mid-burst.
-            if (gun.automatic && inputBank.skill2.down && CanShootNow() && (bool)controller) {
+            if (gun.automatic && inputBank.skill2.down && CanShootNow() && controller) {
                 controller.shootingLockUntil = Mathf.Max(controller.shootingLockUntil, Time.fixedTime + 0.1f);
             }
         }
@@ -327,7 +325,7 @@ namespace ShadowTheHedgehog.SkillStates {
             // Shooting is only allowed when the Body state machine is idle in its main state, or
             // when there is none.
             EntityStateMachine body = EntityStateMachine.FindByCustomName(gameObject, "Body");
-            return !(bool)body || body.IsInMainState();
+            return !body || body.IsInMainState();
         }
 
         private bool IsEnemyHit(ref BulletAttack.BulletHit hitInfo) {
@@ -347,7 +345,7 @@ namespace ShadowTheHedgehog.SkillStates {
 
         private void Fire() {
             ammo--;
-            if ((bool)controller) {
+            if (controller) {
                 controller.ammo = ammo;
                 controller.NotifyShot();
                 controller.shootingLockUntil = Time.fixedTime + Mathf.Max(0.3f, gun.fireInterval / Mathf.Max(0.1f, attackSpeedStat));
@@ -356,7 +354,7 @@ namespace ShadowTheHedgehog.SkillStates {
             fireTimer = gun.fireInterval / Mathf.Max(0.1f, attackSpeedStat);
             characterBody.SetAimTimer(1.5f);
 
-            if ((bool)controller) {
+            if (controller) {
                 controller.PlayShotSounds(gunIndex);
             } else {
                 Util.PlaySound(gun.fireSound, gameObject);
@@ -367,33 +365,33 @@ namespace ShadowTheHedgehog.SkillStates {
             Ray aimRay = GetAimRay();
             Vector3 direction = aimRay.direction;
             // Gun 4 gets longer range in super form instead of auto-aim and tighter spread.
-            bool superShot = super && gunIndex != 4;
+            bool superShot = super && gunIndex != Guns.Sniper;
             if (superShot) {
                 HurtBox target = FindTarget(aimRay);
-                if ((bool)target) direction = (target.transform.position - aimRay.origin).normalized;
+                if (target) direction = (target.transform.position - aimRay.origin).normalized;
             }
 
-            if ((bool)gun.muzzleFlash) {
-                EffectManager.SimpleMuzzleFlash(gun.muzzleFlash, gameObject, "ShadowGunMuzzle", true);
+            if (gun.muzzleFlash) {
+                EffectManager.SimpleMuzzleFlash(gun.muzzleFlash, gameObject, ShadowGunVisual.muzzleChildName, true);
             }
             bool powered = super || characterBody.HasBuff(Buffs.uninhibitedBuff);
-            if (powered && (bool)Guns.superMuzzleFlash) {
-                EffectManager.SimpleMuzzleFlash(Guns.superMuzzleFlash, gameObject, "ShadowGunMuzzle", true);
+            if (powered && Guns.superMuzzleFlash) {
+                EffectManager.SimpleMuzzleFlash(Guns.superMuzzleFlash, gameObject, ShadowGunVisual.muzzleChildName, true);
             }
             ShadowGunVisual visual = ShadowGunVisual.Get(GetModelTransform());
-            if ((bool)visual) {
+            if (visual) {
                 visual.EjectCasing();
-                if (gunIndex == 3 && visual.GetGunPoints(out Vector3 flamePos, out Vector3 nozzle)) {
+                if (gunIndex == Guns.Bazooka && visual.GetGunPoints(out Vector3 flamePos, out Vector3 nozzle)) {
                     Quaternion flameRot = Util.QuaternionSafeLookRotation(flamePos - nozzle);
-                    if ((bool)Guns.backblastEffect)
+                    if (Guns.backblastEffect)
                         EffectManager.SpawnEffect(Guns.backblastEffect, new EffectData { origin = flamePos, rotation = flameRot }, true);
-                    if ((bool)Guns.backblastFlash)
+                    if (Guns.backblastFlash)
                         EffectManager.SpawnEffect(Guns.backblastFlash, new EffectData { origin = flamePos, rotation = flameRot }, true);
                 }
             }
 
             if (gun.projectile) {
-                if ((bool)gun.projectilePrefab) {
+                if (gun.projectilePrefab) {
                     ProjectileManager.instance.FireProjectile(gun.projectilePrefab, aimRay.origin, Util.QuaternionSafeLookRotation(direction), gameObject,
                         damageStat * gun.damageCoefficient * SuperDamageMultiplier(), gun.force, RollCrit());
                 }
@@ -419,13 +417,13 @@ namespace ShadowTheHedgehog.SkillStates {
                 force = gun.force,
                 isCrit = isCrit,
                 falloffModel = gun.falloff,
-                maxDistance = super && gunIndex == 4 ? 2000f : gun.range,
+                maxDistance = super && gunIndex == Guns.Sniper ? 2000f : gun.range,
                 radius = gun.bulletRadius,
                 smartCollision = true,
                 stopperMask = gun.pierce ? LayerIndex.world.mask : LayerIndex.CommonMasks.bullet,
                 tracerEffectPrefab = powered && gun.superTracer ? gun.superTracer : gun.tracer,
                 hitEffectPrefab = powered && gun.superHitEffect ? gun.superHitEffect : gun.hitEffect,
-                muzzleName = "ShadowGunMuzzle",
+                muzzleName = ShadowGunVisual.muzzleChildName,
                 hitMask = LayerIndex.CommonMasks.bullet,
                 damageType = DamageTypeCombo.GenericSecondary
             };
@@ -464,10 +462,10 @@ namespace ShadowTheHedgehog.SkillStates {
         private void Discard() {
             if (discarded) return;
             discarded = true;
-            if ((bool)controller) {
+            if (controller) {
                 controller.heldGun = -1;
                 controller.ammo = -1;
-                controller.redrawBlockedUntil = Time.time + 1f;
+                controller.redrawBlockedUntil = Time.time + Guns.redrawDelay;
                 if (isAuthority) controller.RollNext();
             }
         }
@@ -479,11 +477,11 @@ namespace ShadowTheHedgehog.SkillStates {
 
         public override void OnExit() {
             if (arsenal) { ArsenalExit(); base.OnExit(); return; }
-            if ((bool)weakPointViewer) Destroy(weakPointViewer);
-            Util.PlaySound("Play_shadow_gun_discard", gameObject);
+            if (weakPointViewer) Destroy(weakPointViewer);
+            Util.PlaySound(Guns.discardSound, gameObject);
             Discard();
             ShadowGunVisual visual = ShadowGunVisual.Get(GetModelTransform());
-            if ((bool)visual) visual.Hide(true);
+            if (visual) visual.Hide(true);
             base.OnExit();
         }
 
