@@ -157,12 +157,12 @@ namespace ShadowTheHedgehog.Components {
 
             // Example: t = 0.45 lies between keys 0.35 and 0.55, giving 0.5 before easing.
             float local = Smooth(Mathf.InverseLerp(tossKeyTimes[pair], tossKeyTimes[pair + 1], t));
-            Vector3 pageFrom = tossKeyDirs[pair].normalized;
-            Vector3 pageTo = tossKeyDirs[pair + 1].normalized;
-            Vector3 pageDir = Vector3.Slerp(pageFrom, pageTo, local);
+            Vector3 bindFrom = tossKeyDirs[pair].normalized;
+            Vector3 bindTo = tossKeyDirs[pair + 1].normalized;
+            Vector3 bindDir = Vector3.Slerp(bindFrom, bindTo, local);
             Vector3 worldDir = bindSpace
-                ? bindSpace.TransformDirection(pageDir)
-                : transform.TransformDirection(pageDir);
+                ? bindSpace.TransformDirection(bindDir)
+                : transform.TransformDirection(bindDir);
             return worldDir.normalized;
         }
 
@@ -189,9 +189,9 @@ namespace ShadowTheHedgehog.Components {
             Vector3 shoulder = upperArm.position;
             Vector3 dir = TossDirection(progress);
             // Turns the shoulder so the shoulder-to-hand line points along the keyed direction.
-            Quaternion modified_ = Quaternion.FromToRotation(hand.position - shoulder, dir)
+            Quaternion tossRotation = Quaternion.FromToRotation(hand.position - shoulder, dir)
                 * upperArm.rotation;
-            upperArm.rotation = Quaternion.Slerp(orig, modified_, blend);
+            upperArm.rotation = Quaternion.Slerp(orig, tossRotation, blend);
 
             // At full strength (mid-toss) the elbow and wrist keep the reduced bend written above.
             if (blend < 0.999f) {
@@ -212,12 +212,12 @@ namespace ShadowTheHedgehog.Components {
                 tossReleased = true;
                 Vector3 up = Vector3.up;
                 Vector3 back = -transform.forward;
-                Vector3 right = -transform.right;
+                Vector3 left = -transform.right;
                 // Floored at 0.5 so a very small model still throws the gun a visible distance.
                 float scale = Mathf.Max(0.5f, hand.lossyScale.x);
                 // Throw the gun up and back with a small sideways component, plus some of the
                 // hand's and the body's velocity.
-                Vector3 launch = (up * 6.5f + back * 6f + right * 3f) * scale
+                Vector3 launch = (up * 6.5f + back * 6f + left * 3f) * scale
                     + Vector3.ClampMagnitude(handVelocity, 6f) * 0.35f;
                 if (body && body.characterMotor)
                     launch += body.characterMotor.velocity * 0.6f;
@@ -344,12 +344,12 @@ namespace ShadowTheHedgehog.Components {
             upperArm.rotation = aimed;
 
             // Roll the arm around the aim line so the hand's forward lines up with world up.
-            Vector3 handRight = Vector3.ProjectOnPlane(hand.TransformDirection(Vector3.forward), toTarget);
+            Vector3 handForward = Vector3.ProjectOnPlane(hand.TransformDirection(Vector3.forward), toTarget);
             Vector3 referenceUp = Vector3.ProjectOnPlane(Vector3.up, toTarget);
             // Skipped when the aim line is nearly vertical, where the projections vanish and the
             // twist is undefined.
-            if (handRight.sqrMagnitude > 1e-6f && referenceUp.sqrMagnitude > 1e-6f) {
-                float twist = Vector3.SignedAngle(handRight, referenceUp, toTarget);
+            if (handForward.sqrMagnitude > 1e-6f && referenceUp.sqrMagnitude > 1e-6f) {
+                float twist = Vector3.SignedAngle(handForward, referenceUp, toTarget);
                 aimed = Quaternion.AngleAxis(twist, toTarget) * aimed;
                 upperArm.rotation = aimed;
             }

@@ -98,9 +98,9 @@ namespace ShadowTheHedgehog.Components
                         {
                             // The file stores a triangle count, so for example 4 triangles means
                             // 12 indices are read.
-                            int tCount = r.ReadInt32() * 3;
-                            cached.extensions[side] = new int[tCount];
-                            for (int i = 0; i < tCount; i++) cached.extensions[side][i] = r.ReadInt32();
+                            int indexCount = r.ReadInt32() * 3;
+                            cached.extensions[side] = new int[indexCount];
+                            for (int i = 0; i < indexCount; i++) cached.extensions[side][i] = r.ReadInt32();
                         }
                     }
                 }
@@ -242,11 +242,11 @@ namespace ShadowTheHedgehog.Components
             }
             // Extension triangles are added only if every index fits the mesh's vertex count, so
             // data made for another mesh cannot break SetTriangles.
-            int vertices = originalMesh.vertexCount;
+            int vertexCount = originalMesh.vertexCount;
             for (int s = 0; s < 2; s++)
             {
                 if (!hidden[s] || extensionTriangles == null) continue;
-                if (Array.TrueForAll(extensionTriangles[s], index => index < vertices))
+                if (Array.TrueForAll(extensionTriangles[s], index => index < vertexCount))
                     kept.AddRange(extensionTriangles[s]);
             }
             editedMesh.SetTriangles(kept, 0);
@@ -392,7 +392,7 @@ namespace ShadowTheHedgehog.Components
         // is up and the body is not Uninhibited
         void LateUpdate()
         {
-            if (!(hidden[0] || hidden[1])) return;
+            if (!(hidden[Left] || hidden[Right])) return;
             // Being held by another state or kept off for a time wins over the auto restore; the
             // Uninhibited buff check comes after these.
             if (heldByStates > 0 || Time.time < keepOffUntil) return;

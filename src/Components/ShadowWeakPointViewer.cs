@@ -87,20 +87,20 @@ namespace ShadowTheHedgehog.Components
             markerRect.pivot = new Vector2(0.5f, 0.5f);
             markerTemplate.AddComponent<CanvasGroup>().blocksRaycasts = false;
 
-            var markRect = new GameObject("Mark", typeof(RectTransform));
-            markRect.transform.SetParent(markerTemplate.transform, false);
-            var rect = (RectTransform)markRect.transform;
+            var mark = new GameObject("Mark", typeof(RectTransform));
+            mark.transform.SetParent(markerTemplate.transform, false);
+            var rect = (RectTransform)mark.transform;
             rect.anchorMin = new Vector2(0.5f, 0f);
             rect.anchorMax = new Vector2(0.5f, 1f);
             rect.pivot = new Vector2(0.5f, 0.5f);
             rect.sizeDelta = Vector2.zero;
-            var fitter = markRect.AddComponent<AspectRatioFitter>();
+            var fitter = mark.AddComponent<AspectRatioFitter>();
             fitter.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
             // The mark takes the marker's full height and a width equal to it, so it stays square
             // at any marker size.
             fitter.aspectRatio = 1f;
 
-            var image = markRect.AddComponent<RawImage>();
+            var image = mark.AddComponent<RawImage>();
             image.raycastTarget = false;
             if (!UseRailgunnerLook(image)) image.texture = RingTexture();
             return markerTemplate;
@@ -110,7 +110,7 @@ namespace ShadowTheHedgehog.Components
         // whether it could be used.
         static bool UseRailgunnerLook(RawImage image)
         {
-            var source = RoR2.LegacyResourcesAPI.Load<Material>(markerMaterialPath);
+            var source = LegacyResourcesAPI.Load<Material>(markerMaterialPath);
             if (!source || !source.mainTexture)
             {
                 Log.Info("[Shadow] sniper weak points: Railgunner marker material not usable, using the gold ring");

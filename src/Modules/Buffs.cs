@@ -2,7 +2,6 @@ using R2API;
 using RoR2;
 using ShadowTheHedgehog.Components;
 using UnityEngine;
-using ResourcesV = RoR2.LegacyResourcesAPI;
 
 namespace ShadowTheHedgehog.Modules
 {
@@ -36,17 +35,17 @@ namespace ShadowTheHedgehog.Modules
         {
             // Several icons are taken from base-game buffs by their legacy resource path, so these
             // buffs look like the game's own.
-            boostBuff = AddNewBuff("bdShadowBoost", ResourcesV.Load<BuffDef>("BuffDefs/CloakSpeed").iconSprite, ShadowColors.boost, false, false);
-            superBoostBuff = AddNewBuff("bdSuperShadowBoost", ResourcesV.Load<BuffDef>("BuffDefs/CloakSpeed").iconSprite, new Color(1f, 0.9f, 0f), false, false);
+            boostBuff = AddNewBuff("bdShadowBoost", LegacyResourcesAPI.Load<BuffDef>("BuffDefs/CloakSpeed").iconSprite, ShadowColors.boost, false, false);
+            superBoostBuff = AddNewBuff("bdSuperShadowBoost", LegacyResourcesAPI.Load<BuffDef>("BuffDefs/CloakSpeed").iconSprite, new Color(1f, 0.9f, 0f), false, false);
 
             ballBuff = AddNewBuff("bdShadowBallArmor", Assets.mainAssetBundle.LoadAsset<Sprite>("texBallBuffIcon"), ShadowColors.boost, false, false);
 
             // The only hidden buff, so it shows no icon on the HUD. Everything else uses the
             // five-argument overload and is visible.
-            chaosControlBuff = AddNewBuff("bdShadowChaosControl", ResourcesV.Load<BuffDef>("BuffDefs/HiddenInvincibility").iconSprite, ShadowColors.boost, false, false, true);
-            chaosModeBuff = AddNewBuff("bdShadowChaosMode", ResourcesV.Load<BuffDef>("BuffDefs/CloakSpeed").iconSprite, ShadowColors.powerBoost, false, false);
-            chaosBlastBuff = AddNewBuff("bdShadowChaosBlast", ResourcesV.Load<BuffDef>("BuffDefs/ArmorBoost").iconSprite, ShadowColors.powerBoost, false, false);
-            timeStopDebuff = AddNewBuff("bdShadowTimeStop", ResourcesV.Load<BuffDef>("BuffDefs/Slow80").iconSprite, new Color(0.75f, 0.85f, 1f), false, true);
+            chaosControlBuff = AddNewBuff("bdShadowChaosControl", LegacyResourcesAPI.Load<BuffDef>("BuffDefs/HiddenInvincibility").iconSprite, ShadowColors.boost, false, false, true);
+            chaosModeBuff = AddNewBuff("bdShadowChaosMode", LegacyResourcesAPI.Load<BuffDef>("BuffDefs/CloakSpeed").iconSprite, ShadowColors.powerBoost, false, false);
+            chaosBlastBuff = AddNewBuff("bdShadowChaosBlast", LegacyResourcesAPI.Load<BuffDef>("BuffDefs/ArmorBoost").iconSprite, ShadowColors.powerBoost, false, false);
+            timeStopDebuff = AddNewBuff("bdShadowTimeStop", LegacyResourcesAPI.Load<BuffDef>("BuffDefs/Slow80").iconSprite, new Color(0.75f, 0.85f, 1f), false, true);
 
             chaosSpearDebuff = AddNewBuff("bdShadowChaosSpearDebuff", Assets.mainAssetBundle.LoadAsset<Sprite>("texSonicBoomDebuffIcon"), new Color(1f, 0.25f, 0.2f), true, true);
             sonicBoomDebuff = AddNewBuff("bdShadowShadowBoomDebuff", Assets.mainAssetBundle.LoadAsset<Sprite>("texSonicBoomDebuffIcon"), new Color(1f, 1f, 1f), true, true);
@@ -56,7 +55,7 @@ namespace ShadowTheHedgehog.Modules
             // returns null.
             chaosMarkDebuff = AddNewBuff("bdShadowChaosMark", ShadowModel.Icon("texChaosMarkIcon") ?? LegacyIcon("BuffDefs/DeathMark", "BuffDefs/Weak"), new Color(0.95f, 0.1f, 0.12f), true, true);
             crossSlashDebuff = AddNewBuff("bdShadowCrossSlashDebuff", Assets.mainAssetBundle.LoadAsset<Sprite>("texCrossSlashDebuffIcon"), new Color(1f, 1f, 1f), true, true);
-            uninhibitedBuff = AddNewBuff("bdShadowUninhibited", ResourcesV.Load<BuffDef>("BuffDefs/CloakSpeed").iconSprite, new Color(1f, 0.82f, 0.25f), false, false);
+            uninhibitedBuff = AddNewBuff("bdShadowUninhibited", LegacyResourcesAPI.Load<BuffDef>("BuffDefs/CloakSpeed").iconSprite, new Color(1f, 0.82f, 0.25f), false, false);
             uninhibitedExhaustedBuff = AddNewBuff("bdShadowUninhibitedExhausted", LegacyIcon("BuffDefs/Weak", "BuffDefs/Slow80"), new Color(0.75f, 0.45f, 0.15f), false, false);
             uninhibitedDrainBuff = AddNewBuff("bdShadowUninhibitedDrain", LegacyIcon("BuffDefs/PermanentCurse", "BuffDefs/Weak"), new Color(1f, 0.7f, 0.2f), true, false);
         }
@@ -67,7 +66,7 @@ namespace ShadowTheHedgehog.Modules
         /// </summary>
         private static Sprite LegacyIcon(string path, string fallback)
         {
-            BuffDef def = ResourcesV.Load<BuffDef>(path) ?? ResourcesV.Load<BuffDef>(fallback);
+            BuffDef def = LegacyResourcesAPI.Load<BuffDef>(path) ?? LegacyResourcesAPI.Load<BuffDef>(fallback);
             return def ? def.iconSprite : null;
         }
 

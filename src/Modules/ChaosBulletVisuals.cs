@@ -322,13 +322,13 @@ namespace ShadowTheHedgehog.Modules
             if (!Ready || !mesh || !gun)
                 return;
 
-            GameObject prefab = new GameObject("ShadowGunDissolve");
+            GameObject dissolve = new GameObject("ShadowGunDissolve");
             // The burst is not parented to the gun. It stays where the gun was even if the gun
             // moves or is destroyed afterwards. The world scale is copied so the emitter mesh
             // matches the gun's size.
-            prefab.transform.SetPositionAndRotation(gun.position, gun.rotation);
-            prefab.transform.localScale = gun.lossyScale;
-            ParticleSystem sparks = MeshParticles(prefab.transform, mesh, ChaosSpearVisuals.yellowGlowMaterial);
+            dissolve.transform.SetPositionAndRotation(gun.position, gun.rotation);
+            dissolve.transform.localScale = gun.lossyScale;
+            ParticleSystem sparks = MeshParticles(dissolve.transform, mesh, ChaosSpearVisuals.yellowGlowMaterial);
 
             // The duration can only be set on a stopped system; the burst is played once it is set up.
             sparks.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
@@ -347,22 +347,22 @@ namespace ShadowTheHedgehog.Modules
             emission.SetBursts(new[] { new ParticleSystem.Burst(0f, (short)90) });
             sparks.Play();
 
-            Light flashLight = prefab.AddComponent<Light>();
+            Light flashLight = dissolve.AddComponent<Light>();
             flashLight.type = LightType.Point;
             flashLight.color = ChaosSpearVisuals.yellow;
             flashLight.range = 5f;
             flashLight.intensity = 4f;
             flashLight.shadows = LightShadows.None;
-            prefab.AddComponent<FadeLight>().duration = 0.45f;
+            dissolve.AddComponent<FadeLight>().duration = 0.45f;
 
             // 1.2 s covers the 0.2 s duration plus the longest 0.9 s spark life.
-            Object.Destroy(prefab, 1.2f);
+            Object.Destroy(dissolve, 1.2f);
 
             // Optional flash effect centred on the gun.
             if (flashEffect)
             {
                 MeshRenderer gunRenderer = gun.GetComponent<MeshRenderer>();
-                RoR2.EffectManager.SpawnEffect(flashEffect, new RoR2.EffectData
+                EffectManager.SpawnEffect(flashEffect, new EffectData
                 {
                     origin = gunRenderer ? gunRenderer.bounds.center : gun.position
                 }, false);

@@ -4,7 +4,7 @@ using R2API;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Rendering;
-using RoR2God = RoR2BepInExPack.GameAssetPaths;
+using RoR2BepInExPack;
 
 namespace ShadowTheHedgehog.Modules
 {
@@ -80,7 +80,7 @@ namespace ShadowTheHedgehog.Modules
         {
             // blocking load: the call only returns once the prefab is in memory
             GameObject source = Addressables
-                .LoadAssetAsync<GameObject>(RoR2God.RoR2_Base_Common_VFX.OmniExplosionVFX_prefab)
+                .LoadAssetAsync<GameObject>(GameAssetPaths.RoR2_Base_Common_VFX.OmniExplosionVFX_prefab)
                 .WaitForCompletion();
             Material fallback = null;
             if (source)
@@ -118,7 +118,7 @@ namespace ShadowTheHedgehog.Modules
             // every property is guarded, so the same code works on the Sprites/Default fallback,
             // which lacks most of them
             if (material.HasProperty("_MainTex"))
-                material.SetTexture("_MainTex", texture ? (Texture)texture : Texture2D.whiteTexture);
+                material.SetTexture("_MainTex", texture ? texture : Texture2D.whiteTexture);
             if (material.HasProperty("_Cloud1Tex"))
                 material.SetTexture("_Cloud1Tex", Texture2D.whiteTexture);
             if (material.HasProperty("_Cloud2Tex"))

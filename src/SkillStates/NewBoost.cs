@@ -63,7 +63,7 @@ namespace ShadowTheHedgehog.SkillStates {
                 boostChangeCooldownTimer -= Time.fixedDeltaTime;
             // The XOR is true when the current power-boost state differs from what health now
             // calls for. The visuals are then rebuilt, at most once per 0.4s cooldown.
-            if (boostChangeCooldownTimer <= 0f && (((PowerBoostLogic)boostLogic).powerBoosting ^ Components.PowerBoostLogic.ShouldPowerBoost(healthComponent))) {
+            if (boostChangeCooldownTimer <= 0f && (((PowerBoostLogic)boostLogic).powerBoosting ^ PowerBoostLogic.ShouldPowerBoost(healthComponent))) {
                 // update VFX and sounds
                 RemoveBoostVFX();
                 // Set before CreateBoostVFX so GetSoundString plays the change sound.
@@ -103,7 +103,7 @@ namespace ShadowTheHedgehog.SkillStates {
             base.CreateBoostVFX();
 
             // reset cooldown
-            boostChangeCooldownTimer = NewBoost.boostChangeCooldown;
+            boostChangeCooldownTimer = boostChangeCooldown;
 
             // revert to not playing boost change sound
             boostChangeEffect = false;
@@ -112,7 +112,7 @@ namespace ShadowTheHedgehog.SkillStates {
         public override Material GetOverlayMaterial() {// if power boosting
             if (((PowerBoostLogic)boostLogic).powerBoosting) {
                 // return assets specific to power boosting, with fallback
-                return (bool)Modules.Assets.PowerBoostOverlay ? Modules.Assets.PowerBoostOverlay : base.GetOverlayMaterial();
+                return Modules.Assets.PowerBoostOverlay ? Modules.Assets.PowerBoostOverlay : base.GetOverlayMaterial();
             }
 
             // otherwise return default
