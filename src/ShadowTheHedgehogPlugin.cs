@@ -171,19 +171,19 @@ namespace ShadowTheHedgehog
             {
                 RegisterLookingGlassBuff(language, ShadowTheHedgehog.Modules.Buffs.boostBuff,
                     "Shadow Boost",
-                    $"Gain <style=cIsUtility>+{50} armor</style>. If <style=cIsDamage>health</style> is above <style=cIsDamage>90%</style>, gain <style=cIsUtility>+{65}% movement speed</style>. Otherwise, gain <style=cIsUtility>+{35}% movement speed</style>.");
+                    $"Gain <style=cIsUtility>+{StaticValues.boostArmor} armor</style>. If <style=cIsDamage>health</style> is above <style=cIsDamage>90%</style>, gain <style=cIsUtility>+{65}% movement speed</style>. Otherwise, gain <style=cIsUtility>+{35}% movement speed</style>.");
                 RegisterLookingGlassBuff(language, ShadowTheHedgehog.Modules.Buffs.superBoostBuff,
                     "Super Shadow Boost",
                     $"Gain <style=cIsUtility>+{100}% movement speed</style>.");
                 RegisterLookingGlassBuff(language, ShadowTheHedgehog.Modules.Buffs.ballBuff,
                     "Shadow Ball",
-                    $"Gain <style=cIsUtility>+{100} armor</style>.");
+                    $"Gain <style=cIsUtility>+{StaticValues.ballArmor} armor</style>.");
                 RegisterLookingGlassBuff(language, ShadowTheHedgehog.Modules.Buffs.chaosSpearDebuff,
                     "Chaos Spear Debuff",
-                    $"Reduces <style=cIsUtility>armor</style> by {5} per stack.");
+                    $"Reduces <style=cIsUtility>armor</style> by {StaticValues.chaosSpearDebuffArmorReduction} per stack.");
                 RegisterLookingGlassBuff(language, ShadowTheHedgehog.Modules.Buffs.chaosModeBuff,
                     "Chaos Mode",
-                    $"Gain <style=cIsDamage>+{15}% damage</style>, <style=cIsUtility>+{10} armor</style>, <style=cIsUtility>+{15}% movement speed</style> and <style=cIsDamage>+{15}% attack speed</style> while the Boost meter drains.");
+                    $"Gain <style=cIsDamage>+{15}% damage</style>, <style=cIsUtility>+{StaticValues.chaosModeArmorBonus} armor</style>, <style=cIsUtility>+{15}% movement speed</style> and <style=cIsDamage>+{15}% attack speed</style> while the Boost meter drains.");
                 RegisterLookingGlassBuff(language, ShadowTheHedgehog.Modules.Buffs.chaosControlBuff,
                     "Chaos Control",
                     "<style=cIsUtility>Invincible</style> while teleporting. Enemies that hit you are frozen in time.");
@@ -195,7 +195,7 @@ namespace ShadowTheHedgehog
                     $"Gain <style=cIsDamage>+{2.5f}% attack speed</style> per stack.");
                 RegisterLookingGlassBuff(language, ShadowTheHedgehog.Modules.Buffs.gunShredDebuff,
                     "Locked and Loaded: Assault Rifle",
-                    $"Reduces <style=cIsUtility>armor</style> by {2} per stack.");
+                    $"Reduces <style=cIsUtility>armor</style> by {Guns.shredArmorPerStack} per stack.");
                 RegisterLookingGlassBuff(language, ShadowTheHedgehog.Modules.Buffs.uninhibitedBuff,
                     "Uninhibited",
                     $"Inhibitor Rings off: everything from Chaos Mode, plus <style=cIsDamage>+{50}% damage</style>, <style=cIsDamage>+{25}% attack speed</style> and <style=cIsUtility>+{25}% movement speed</style>. Drains <style=cIsHealth>max health</style> instead of Boost.");
@@ -250,34 +250,34 @@ namespace ShadowTheHedgehog
                 // Both boost buffs are checked independently so they can stack. The normal boost
                 // gives +65% speed when PowerBoostLogic allows a power boost, otherwise +35%, plus
                 // 50 armor either way.
-                BoostLogic.BoostStats(self, stats, PowerBoostLogic.ShouldPowerBoost(self) ? 0.65f : 0.35f);
-                stats.armorAdd += 50f;
+                BoostLogic.BoostStats(self, stats, PowerBoostLogic.ShouldPowerBoost(self) ? StaticValues.powerBoostListedSpeedCoefficient : StaticValues.boostListedSpeedCoefficient);
+                stats.armorAdd += StaticValues.boostArmor;
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.superBoostBuff)) //prefer to keep these as parallel ifs which can ideally stack for more speed
             {
-                BoostLogic.BoostStats(self, stats, 1f);
-                stats.armorAdd += 50f;
+                BoostLogic.BoostStats(self, stats, StaticValues.superBoostListedSpeedCoefficient);
+                stats.armorAdd += StaticValues.boostArmor;
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.ballBuff))
             {
-                stats.armorAdd += 100f;
+                stats.armorAdd += StaticValues.ballArmor;
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.sonicBoomDebuff))
             {
-                stats.armorAdd -= 5 * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.sonicBoomDebuff);
+                stats.armorAdd -= StaticValues.sonicBoomDebuffArmorReduction * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.sonicBoomDebuff);
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.chaosModeBuff))
             {
-                stats.damageMultAdd += 0.15f;
-                stats.armorAdd += 10f;
-                stats.moveSpeedMultAdd += 0.15f;
-                stats.attackSpeedMultAdd += 0.15f;
+                stats.damageMultAdd += StaticValues.chaosModeDamageBonus;
+                stats.armorAdd += StaticValues.chaosModeArmorBonus;
+                stats.moveSpeedMultAdd += StaticValues.chaosModeMoveSpeedBonus;
+                stats.attackSpeedMultAdd += StaticValues.chaosModeAttackSpeedBonus;
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.uninhibitedBuff))
             {
-                stats.damageMultAdd += 0.5f;
-                stats.attackSpeedMultAdd += 0.25f;
-                stats.moveSpeedMultAdd += 0.25f;
+                stats.damageMultAdd += StaticValues.uninhibitedDamageBonus;
+                stats.attackSpeedMultAdd += StaticValues.uninhibitedAttackSpeedBonus;
+                stats.moveSpeedMultAdd += StaticValues.uninhibitedMoveSpeedBonus;
             }
             int uninhibitedDrainStacks = self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.uninhibitedDrainBuff);
             if (uninhibitedDrainStacks > 0)
@@ -303,19 +303,19 @@ namespace ShadowTheHedgehog
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.chaosSpearDebuff))
             {
-                stats.armorAdd -= 5 * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.chaosSpearDebuff);
+                stats.armorAdd -= StaticValues.chaosSpearDebuffArmorReduction * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.chaosSpearDebuff);
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.gunHasteBuff))
             {
-                stats.attackSpeedMultAdd += 0.025f * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.gunHasteBuff);
+                stats.attackSpeedMultAdd += Guns.hasteAttackSpeedPerStack * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.gunHasteBuff);
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.gunShredDebuff))
             {
-                stats.armorAdd -= 2 * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.gunShredDebuff);
+                stats.armorAdd -= Guns.shredArmorPerStack * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.gunShredDebuff);
             }
             if (self.HasBuff(ShadowTheHedgehog.Modules.Buffs.crossSlashDebuff))
             {
-                stats.armorAdd -= 10 * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.crossSlashDebuff);
+                stats.armorAdd -= StaticValues.superSonicBoomDebuffArmorReduction * self.GetBuffCount(ShadowTheHedgehog.Modules.Buffs.crossSlashDebuff);
             }
         }
 
@@ -368,7 +368,7 @@ namespace ShadowTheHedgehog
                     {
                         // This debuff lasts two seconds. While it is present, stat recalculation
                         // attaches the TimeStopFreezer.
-                        attackerBody.AddTimedBuff(ShadowTheHedgehog.Modules.Buffs.timeStopDebuff, 2f);
+                        attackerBody.AddTimedBuff(ShadowTheHedgehog.Modules.Buffs.timeStopDebuff, StaticValues.timeStopDuration);
                     }
                 }
             }
@@ -405,17 +405,17 @@ namespace ShadowTheHedgehog
             {
                 // Shred stacks last 6 seconds, with at most 10 stacks at 2 armor each, so armor
                 // drops by up to 20.
-                ShadowTheHedgehog.Modules.Buffs.AddStackRefreshAll(self.body, ShadowTheHedgehog.Modules.Buffs.gunShredDebuff, 6f, 10);
+                ShadowTheHedgehog.Modules.Buffs.AddStackRefreshAll(self.body, ShadowTheHedgehog.Modules.Buffs.gunShredDebuff, Guns.shredDuration, Guns.shredMaxStacks);
             }
             // Levels are scanned from index 0, and the first matching level is the only one
             // applied. The debuff and stun durations come from the matching index of the
             // StaticValues arrays, so those arrays must be at least as long as chaosSpearLevel.
-            for (int chaosSpearStack = 0; chaosSpearStack < ShadowTheHedgehog.Modules.DamageTypes.chaosSpearLevel.Length; chaosSpearStack++)
+            for (int spearLevel = 0; spearLevel < ShadowTheHedgehog.Modules.DamageTypes.chaosSpearLevel.Length; spearLevel++)
             {
-                if (!damage.rejected && DamageAPI.HasModdedDamageType(ref damage.damageType, ShadowTheHedgehog.Modules.DamageTypes.chaosSpearLevel[chaosSpearStack]))
+                if (!damage.rejected && DamageAPI.HasModdedDamageType(ref damage.damageType, ShadowTheHedgehog.Modules.DamageTypes.chaosSpearLevel[spearLevel]))
                 {
-                    float stunDuration = ShadowTheHedgehog.Modules.StaticValues.chaosSpearStunDuration[chaosSpearStack];
-                    self.body.AddTimedBuff(ShadowTheHedgehog.Modules.Buffs.chaosSpearDebuff, ShadowTheHedgehog.Modules.StaticValues.chaosSpearDebuffDuration[chaosSpearStack]);
+                    float stunDuration = ShadowTheHedgehog.Modules.StaticValues.chaosSpearStunDuration[spearLevel];
+                    self.body.AddTimedBuff(ShadowTheHedgehog.Modules.Buffs.chaosSpearDebuff, ShadowTheHedgehog.Modules.StaticValues.chaosSpearDebuffDuration[spearLevel]);
                     SetStateOnHurt setStateOnHurt = self.GetComponent<SetStateOnHurt>();
                     // Unstunnable targets still get the armor debuff. Only the stun is skipped.
                     if (!setStateOnHurt || !setStateOnHurt.canBeStunned)
@@ -454,7 +454,7 @@ namespace ShadowTheHedgehog
                 UninhibitedController uninhibitedController = UninhibitedController.Get(attackerBody);
                 if (uninhibitedController)
                 {
-                    uninhibitedController.ServerRegain(0.5f * Mathf.Min(1f, report.damageInfo.procCoefficient));
+                    uninhibitedController.ServerRegain(StaticValues.uninhibitedRegainPerHit * Mathf.Min(1f, report.damageInfo.procCoefficient));
                 }
             }
             // While in Chaos Mode, boost comes from the controller's fight and mark pools, not the
@@ -472,7 +472,7 @@ namespace ShadowTheHedgehog
                     float procScale = Mathf.Min(1f, report.damageInfo.procCoefficient);
                     // The returned amount is multiplied by 1% of the max meter. For example,
                     // taking 0.5 from the fight pool at proc 1 adds 0.5% of the meter.
-                    float boostTaken = chaosController.ServerTakeFightBoost(0.5f * procScale);
+                    float boostTaken = chaosController.ServerTakeFightBoost(StaticValues.chaosModeBoostPerHit * procScale);
                     boostTaken += chaosController.ServerTakeMarkBoost(report.victimBody, procScale);
                     if (boostTaken > 0f)
                     {
@@ -541,8 +541,8 @@ namespace ShadowTheHedgehog
                 {
                     // Uninhibited regains 10 for a boss kill, 5 for an elite kill and 2 for any
                     // other kill. A boss that is also elite counts as a boss.
-                    float healAmount = report.victimBody.isBoss ? 10f : (report.victimBody.isElite ? 5f : 2f);
-                    uninhibitedController.ServerRegain(healAmount);
+                    float regainAmount = report.victimBody.isBoss ? StaticValues.uninhibitedRegainPerBossKill : (report.victimBody.isElite ? StaticValues.uninhibitedRegainPerEliteKill : StaticValues.uninhibitedRegainPerKill);
+                    uninhibitedController.ServerRegain(regainAmount);
                 }
             }
             // Kills refund 7% of the meter even in Chaos Mode. Only a Chaos Blast charge blocks
@@ -552,7 +552,7 @@ namespace ShadowTheHedgehog
                 BoostLogic boostLogic = report.attackerBody.GetComponent<BoostLogic>();
                 if (boostLogic && boostLogic.boostExists)
                 {
-                    boostLogic.AddBoost(boostLogic.maxBoostMeter * 0.07f);
+                    boostLogic.AddBoost(boostLogic.maxBoostMeter * StaticValues.killBoostRefillFraction);
                 }
             }
         }

@@ -156,7 +156,7 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 		/// the achievement and unlock if missing. When off, it takes them back. It does nothing when
 		/// no local user profile exists.
 		/// </summary>
-		public static void UnlockParryConfig(object orig, EventArgs self) {
+		public static void UnlockParryConfig(object sender, EventArgs e) {
 			Log.Message("Unlock Parry Attempt");
 			UserProfile local = LocalUserManager.readOnlyLocalUsersList.FirstOrDefault(v => v != null)?.userProfile;
 			if (local == null)
@@ -186,13 +186,13 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 				}
 			}
 		}
-		public static void UnlockUninhibitedConfig(object orig, EventArgs self) {
+		public static void UnlockUninhibitedConfig(object sender, EventArgs e) {
 			ForceUnlock(Config.ForceUnlockUninhibited().Value, "GALDERIOSHADOWUNINHIBITEDUNLOCKABLE", uninhibitedUnlockableDef);
 		}
-		public static void UnlockFalseSonSkinConfig(object orig, EventArgs self) {
+		public static void UnlockFalseSonSkinConfig(object sender, EventArgs e) {
 			ForceUnlock(Config.ForceUnlockFalseSonSkin().Value, "GALDERIOSHADOWFALSESONSKINUNLOCKABLE", falseSonSkinUnlockableDef);
 		}
-		public static void UnlockSolusSkinConfig(object orig, EventArgs self) {
+		public static void UnlockSolusSkinConfig(object sender, EventArgs e) {
 			ForceUnlock(Config.ForceUnlockSolusSkin().Value, "GALDERIOSHADOWSOLUSSKINUNLOCKABLE", solusSkinUnlockableDef);
 		}
 
@@ -229,7 +229,7 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 		/// <summary>
 		/// Same flow as the parry handler, for the mastery skin.
 		/// </summary>
-		public static void UnlockMasteryConfig(object orig, EventArgs self) {
+		public static void UnlockMasteryConfig(object sender, EventArgs e) {
 			Log.Message("Unlock Mastery Attempt");
 			UserProfile local = LocalUserManager.readOnlyLocalUsersList.FirstOrDefault(v => v != null)?.userProfile;
 			if (local == null)
@@ -301,7 +301,7 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 			
 
 			//primary
-			SkillDefInfo sonicsSkillDefInfo = new SkillDefInfo {
+			SkillDefInfo primarySkillDefInfo = new SkillDefInfo {
 				skillName = prefix + "_SHADOW_THE_HEDGEHOG_BODY_PRIMARY_MELEE_NAME",
 				skillNameToken = prefix + "_SHADOW_THE_HEDGEHOG_BODY_PRIMARY_MELEE_NAME",
 				skillDescriptionToken = prefix + "_SHADOW_THE_HEDGEHOG_BODY_PRIMARY_MELEE_DESCRIPTION",
@@ -324,9 +324,9 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 				requiredStock = 1,
 				stockToConsume = 1,
 			};
-			// The homing state is set after creation through the IMeleeSkill interface.
-			primarySkillDef = Skills.CreateSkillDef<SkillDefs.MeleeSkillDef>(sonicsSkillDefInfo);
-      ((SkillDefs.IMeleeSkill)primarySkillDef).homingAttackState = new EntityStates.SerializableEntityStateType(typeof(SkillStates.HomingAttack));
+			// The homing state is set after creation.
+			primarySkillDef = Skills.CreateSkillDef<SkillDefs.MeleeSkillDef>(primarySkillDefInfo);
+			primarySkillDef.homingAttackState = new EntityStates.SerializableEntityStateType(typeof(SkillStates.HomingAttack));
 
       Skills.AddPrimarySkills(bodyPrefab, primarySkillDef);
 
@@ -338,8 +338,8 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 				skillIcon = ShadowModel.Icon("texSonicBoomIcon"),
 				activationState = new EntityStates.SerializableEntityStateType(typeof(SkillStates.ChaosSpearCharge)),
 				activationStateMachineName = "Body",
-				baseMaxStock = 3,
-				baseRechargeInterval = 5f,
+				baseMaxStock = StaticValues.chaosSpearMaxStock,
+				baseRechargeInterval = StaticValues.chaosSpearRechargeInterval,
 				beginSkillCooldownOnSkillEnd = false,
 				canceledFromSprinting = true,
 				forceSprintDuringState = false,
@@ -403,7 +403,7 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 				activationState = new EntityStates.SerializableEntityStateType(typeof(SkillStates.ChaosSpecialInput)),
 				activationStateMachineName = "Body",
 				baseMaxStock = 1,
-				baseRechargeInterval = 20f,
+				baseRechargeInterval = StaticValues.chaosModeCooldown,
 				beginSkillCooldownOnSkillEnd = false,
 				canceledFromSprinting = false,
 				forceSprintDuringState = false,
@@ -485,7 +485,7 @@ namespace ShadowTheHedgehog.Modules.Survivors {
 			//
 			//--------------------------
 
-			MakeSuperSonicStuff(sonicsSkillDefInfo, sonicBoomSkillDefInfo, boostSkillDefInfo, grandSlamSkillDefInfo);
+			MakeSuperSonicStuff(primarySkillDefInfo, sonicBoomSkillDefInfo, boostSkillDefInfo, grandSlamSkillDefInfo);
 
 			// ScepterSkill also changes boostSkillDefInfo in place and needs both boostSkillDef
 			// and SuperSkillReplacer.boost to exist, so it must come after MakeSuperSonicStuff.
