@@ -83,22 +83,22 @@ namespace ShadowTheHedgehog.Components
                     // Any read error throws into the catch below, which leaves clips null so
                     // callers fall back to the plain Animator pose.
                     if (magic != "SHA2") throw new System.Exception("bad animation data " + magic);
-                    int count = r.ReadInt32();
-                    int bones = r.ReadInt32();
-                    boneNames = new string[bones];
-                    for (int i = 0; i < bones; i++)
+                    int clipCount = r.ReadInt32();
+                    int boneCount = r.ReadInt32();
+                    boneNames = new string[boneCount];
+                    for (int i = 0; i < boneCount; i++)
                         boneNames[i] = new string(r.ReadChars(r.ReadInt32()));
                     // hipIndex is used directly as a bone index, so the file must supply a valid
                     // one.
                     hipIndex = r.ReadInt32();
-                    for (int c = 0; c < count; c++)
+                    for (int c = 0; c < clipCount; c++)
                     {
                         Clip clip = new Clip();
                         clip.name = new string(r.ReadChars(r.ReadInt32()));
                         clip.frames = r.ReadInt32();
                         clip.fps = r.ReadSingle();
                         clip.loop = r.ReadInt32() != 0;
-                        clip.rot = new Quaternion[clip.frames * bones];
+                        clip.rot = new Quaternion[clip.frames * boneCount];
                         for (int i = 0; i < clip.rot.Length; i++)
                         {
                             float x = r.ReadSingle(), y = r.ReadSingle(), z = r.ReadSingle(), w = r.ReadSingle();
@@ -462,7 +462,7 @@ namespace ShadowTheHedgehog.Components
             }
             // From nothing the weight starts at 0; when replacing a clip that is fading out, the
             // current weight is kept as the starting point.
-            if (forced == null || forcedStopping) forcedWeight = forced == null ? 0f : forcedWeight;
+            if (forced == null) forcedWeight = 0f;
             // else: replaced mid-play: weight carries, so a land over a skid doesn't pop
             forced = c; forcedLoop = loop;
             forcedStopOnMove = stopOnMove;
@@ -789,7 +789,7 @@ namespace ShadowTheHedgehog.Components
             if (debugTimer < 2f) return;
             debugTimer = 0f;
             string log = "[Shadow anim] " + name + " ctrl=" + (animator.runtimeAnimatorController ? animator.runtimeAnimatorController.name : "NONE")
-                + " enabled=" + ((Behaviour)animator).enabled + " layers=" + animator.layerCount;
+                + " enabled=" + animator.enabled + " layers=" + animator.layerCount;
             for (int l = 0; l < animator.layerCount; l++)
             {
                 clipInfos.Clear();
@@ -1049,7 +1049,7 @@ namespace ShadowTheHedgehog.Components
             }
             // Only 0.7 of Sonic's growth carries over and it is capped at double size, e.g. a
             // ratio of 1.5 becomes 1.35.
-            growth = Mathf.Min(1f + (growth - 1f) * boostSpeed, 2f);
+            growth = Mathf.Min(1f + (growth - 1f) * 0.7f, 2f);
             for (int o = 0; o < order.Length; o++)
             {
                 int i = order[o];

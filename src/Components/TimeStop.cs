@@ -31,10 +31,10 @@ namespace ShadowTheHedgehog.Components
                 if (!body || body == attacker) continue;
                 body.AddTimedBuff(Buffs.timeStopDebuff, duration);
                 // stun too
-                var set = body.GetComponent<SetStateOnHurt>();
+                var setStateOnHurt = body.GetComponent<SetStateOnHurt>();
                 // Bodies that cannot be stunned still get the debuff; the stun lasts as long as
                 // the debuff.
-                if (set && set.canBeStunned) set.SetStun(duration);
+                if (setStateOnHurt && setStateOnHurt.canBeStunned) setStateOnHurt.SetStun(duration);
             }
         }
     }

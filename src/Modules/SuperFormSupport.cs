@@ -9,10 +9,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using RoR2BepInExPack;
-using static ShadowTheHedgehog.Main;
 using ShadowTheHedgehog.Modules;
-using static ShadowTheHedgehog.Shadow;
-using static ShadowTheHedgehog.DoNotTouch;
 
 namespace ShadowTheHedgehog.Modules
 {

@@ -47,7 +47,7 @@ namespace ShadowTheHedgehog.SkillStates
             // Hover blends out the momentum the body had on entry.
             ShadowHover.Apply(this, startVelocity, fixedAge, 0.15f, 0.15f);
 
-            if (isAuthority && fixedAge >= 0.4f)
+            if (isAuthority && fixedAge >= StaticValues.chaosModeActivateStopTime)
             {
                 PlayAnimation("FullBody, Override", "BufferEmpty");
                 outer.SetNextStateToMain();

@@ -26,7 +26,7 @@ namespace ShadowTheHedgehog.SkillStates
             Vector3 trajectory = displacement.sqrMagnitude > 0.01f ? displacement.normalized : body.transform.forward;
             // Lands 2.5 m short of the target on the horizontal line from the body, on the side
             // the body came from.
-            Vector3 position = target.transform.position - (trajectory * 2.5f);
+            Vector3 position = target.transform.position - (trajectory * StaticValues.chaosModeHomingStopDistance);
 
             if (Assets.chaosControlEffect)
             {

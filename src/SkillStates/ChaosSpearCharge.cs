@@ -89,7 +89,7 @@ namespace ShadowTheHedgehog.SkillStates
                 timeAtMaxLevel += Time.fixedDeltaTime;
             }
 
-            if (!inputBank.skill2.down || timeAtMaxLevel >= 1.5f)
+            if (!inputBank.skill2.down || timeAtMaxLevel >= StaticValues.chaosSpearMaxHoldAfterFullCharge)
             {
                 // Only uninhibited (non-super) charges produce a homing spear.
                 outer.SetNextState(new ChaosSpearFire { level = level, isSuper = isSuper, homing = uninhibited });

@@ -48,7 +48,7 @@ namespace ShadowTheHedgehog.SkillStates
 
             int count = Modules.StaticValues.chaosSpearCount[level];
             // Powered up doubles the spear count; for example, 3 becomes 6.
-            if (isSuper) count = Mathf.RoundToInt(count * 2);
+            if (isSuper) count = Mathf.RoundToInt(count * Modules.StaticValues.superChaosSpearCountMultiplier);
             float spreadDegrees = Modules.StaticValues.chaosSpearSpreadDegrees[level];
             // If this level has no spread, the powered-up volley borrows level 1's spread so the
             // doubled spears do not all fly along one line.
@@ -78,7 +78,7 @@ namespace ShadowTheHedgehog.SkillStates
                     isCrit,
                     DamageColorIndex.Default,
                     null,
-                    150f);
+                    Modules.StaticValues.chaosSpearSpeed);
             }
 
             characterBody.AddSpreadBloom(1.5f);

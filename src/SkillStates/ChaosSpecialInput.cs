@@ -52,7 +52,7 @@ namespace ShadowTheHedgehog.SkillStates
                     outer.SetNextState(new ChaosModeActivate());
                 }
             }
-            else if (fixedAge >= 0.8f)
+            else if (fixedAge >= Modules.StaticValues.chaosBlastHoldTime)
             {
                 // Stock is only deducted on the blast path; a release costs none here.
                 skillLocator.special.DeductStock(1);

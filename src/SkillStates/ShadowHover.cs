@@ -15,14 +15,14 @@ namespace ShadowTheHedgehog.SkillStates
             if (characterMotor)
             {
                 // With moveSpeed 10 and fraction 0.15, steering speed is 1.5.
-                Vector3 vector = state.inputBank ?
+                Vector3 target = state.inputBank ?
                     state.inputBank.moveVector.normalized * state.characterBody.moveSpeed * keepMoveFraction :
                     Vector3.zero;
 
-                vector.y = -0.5f;
+                target.y = -0.5f;
 
                 // Eases from startVelocity to the target over easeTime, then holds the target.
-                characterMotor.velocity = Vector3.Lerp(startVelocity, vector, Mathf.Clamp01(age / easeTime));
+                characterMotor.velocity = Vector3.Lerp(startVelocity, target, Mathf.Clamp01(age / easeTime));
             }
         }
     }

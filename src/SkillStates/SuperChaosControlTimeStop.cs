@@ -19,9 +19,9 @@ namespace ShadowTheHedgehog.SkillStates
             // animations below.
             if (UnityEngine.Networking.NetworkServer.active)
             {
-                TimeStop.StopTimeAround(characterBody, characterBody.corePosition, 40f, 5f);
+                TimeStop.StopTimeAround(characterBody, characterBody.corePosition, StaticValues.superTimeStopRadius, StaticValues.superTimeStopDuration);
             }
-            if (Assets.chaosControlEffect) EffectManager.SpawnEffect(Assets.chaosControlEffect, new EffectData { origin = characterBody.corePosition, rotation = UnityEngine.Quaternion.identity }, false);
+            if (Assets.chaosControlEffect) EffectManager.SpawnEffect(Assets.chaosControlEffect, new EffectData { origin = characterBody.corePosition, rotation = Quaternion.identity }, false);
             Util.PlaySound("Play_shadow_chaossnap", gameObject);
             PlayAnimation("FullBody, Override", "ParryRelease");
             ShadowAnimator.Play(GetModelTransform(), "Shadow_ChaosModeActivate", false, true, false, 1f, false);

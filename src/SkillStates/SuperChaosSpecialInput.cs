@@ -34,7 +34,7 @@ namespace ShadowTheHedgehog.SkillStates
                     return;
                 }
                 // Holding until 0.8 seconds starts the empowered blast instead.
-                if (fixedAge >= 0.8f)
+                if (fixedAge >= StaticValues.chaosBlastHoldTime)
                 {
                     outer.SetNextState(new ChaosBlast { isSuper = true });
                 }

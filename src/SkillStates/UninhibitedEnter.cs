@@ -108,7 +108,7 @@ namespace ShadowTheHedgehog.SkillStates
             // Half-second shake felt within 30 units of the core.
             ShakeEmitter.CreateSimpleShakeEmitter(base.characterBody.corePosition,
                 new Wave { amplitude = 1.5f, frequency = 30f, cycleOffset = 0f },
-                0.5f * 1f, 30f, true);
+                0.5f, 30f, true);
 
             if (NetworkServer.active) {
                 // Chaos mode can already be active on entry, since the input only comes here when

@@ -92,7 +92,7 @@ namespace ShadowTheHedgehog.SkillStates
 
             // The get-up starts 1.5 s after landing, but not before 2.55 s. Landing at 0.4 gives
             // 2.55; landing at 3 gives 4.5, with the get-up finishing at 6.95.
-            if (!gotUp && landedAt >= 0f && base.fixedAge >= Mathf.Max(landedAt + 1.5f, 2.55f)) {
+            if (!gotUp && landedAt >= 0f && base.fixedAge >= Mathf.Max(landedAt + StaticValues.uninhibitedKnockdownGroundTime, 2.55f)) {
                 gotUp = true;
                 getUpStart = base.fixedAge;
                 ShadowAnimator.Play(base.GetModelTransform(), "Shadow_GetUp",
@@ -100,8 +100,8 @@ namespace ShadowTheHedgehog.SkillStates
             }
 
             // A getUpStart of -1 means no get-up clip was played, so there is nothing to wait for.
-            bool getUpDone = getUpStart < 0f || base.fixedAge >= getUpStart + UninhibitedKnockdown.getUpDuration;
-            bool finished = base.isAuthority && base.fixedAge >= 5f
+            bool getUpDone = getUpStart < 0f || base.fixedAge >= getUpStart + getUpDuration;
+            bool finished = base.isAuthority && base.fixedAge >= StaticValues.uninhibitedKnockdownDuration
                 && !falling && gotUp
                 && getUpDone;
             if (finished) outer.SetNextStateToMain();

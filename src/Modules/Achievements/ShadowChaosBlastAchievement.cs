@@ -47,7 +47,7 @@ namespace ShadowTheHedgehog.Modules.Achievements {
                 // blast never grants it.
                 if (body && body == base.GetCurrentBody() && count >= countRequired) {
                     Grant();
-                };
+                }
             }
         }
     }

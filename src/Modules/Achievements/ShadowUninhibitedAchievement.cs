@@ -43,7 +43,7 @@ namespace ShadowTheHedgehog.Modules.Achievements {
                 // run are ignored.
                 if (body && body == base.GetCurrentBody()) {
                     Grant();
-                };
+                }
             }
         }
     }

@@ -37,7 +37,7 @@ namespace ShadowTheHedgehog.Modules.ShadowSkillDefs {
         /// </summary>
         public static int SecondsLeft(CharacterBody body) {
             if (!body || !body.HasBuff(Buffs.chaosModeBuff) || body.HasBuff(Buffs.uninhibitedBuff)) return -1;
-            var left = 18f - ChaosModeController.ChaosTime(body);
+            var left = StaticValues.uninhibitedRequiredChaosTime - ChaosModeController.ChaosTime(body);
             return left <= 0f ? -1 : Mathf.CeilToInt(left);
         }
     }

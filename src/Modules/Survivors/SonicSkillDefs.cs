@@ -1,6 +1,5 @@
 using RoR2.Skills;
 using HedgehogUtils.Boost.SkillDefs;
-using System.Runtime.ExceptionServices;
 
 namespace ShadowTheHedgehog.Modules.Survivors
 {
