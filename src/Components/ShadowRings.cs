@@ -118,7 +118,7 @@ namespace ShadowTheHedgehog.Components
         // ----- per-instance state -----
 
         CharacterBody characterBody;
-        SkinnedMeshRenderer body;
+        SkinnedMeshRenderer bodyRenderer;
         Mesh originalMesh;
         Mesh editedMesh;
         int[] originalTriangles;
@@ -143,24 +143,24 @@ namespace ShadowTheHedgehog.Components
                 var model = GetComponent<CharacterModel>();
                 characterBody = model ? model.body : GetComponentInParent<CharacterBody>();
             }
-            if (!body || !body.sharedMesh || (body.sharedMesh != originalMesh && body.sharedMesh != editedMesh))
+            if (!bodyRenderer || !bodyRenderer.sharedMesh || (bodyRenderer.sharedMesh != originalMesh && bodyRenderer.sharedMesh != editedMesh))
             {
-                body = null;
+                bodyRenderer = null;
                 RingData data = null;
                 foreach (var renderer in GetComponentsInChildren<SkinnedMeshRenderer>(true))
                 {
                     data = DataFor(renderer.sharedMesh);
-                    if (data != null) { body = renderer; break; }
+                    if (data != null) { bodyRenderer = renderer; break; }
                 }
-                if (!body) return false;
+                if (!bodyRenderer) return false;
                 // An edited copy made from a different mesh would show the wrong model, so it is
                 // dropped and rebuilt from the new one.
-                if (body.sharedMesh != originalMesh && editedMesh)
+                if (bodyRenderer.sharedMesh != originalMesh && editedMesh)
                 {
                     Destroy(editedMesh);
                     editedMesh = null;
                 }
-                originalMesh = body.sharedMesh;
+                originalMesh = bodyRenderer.sharedMesh;
                 originalTriangles = originalMesh.triangles;
                 ringTriangles = data.rings;
                 extensionTriangles = data.extensions;
@@ -214,10 +214,10 @@ namespace ShadowTheHedgehog.Components
         /// </summary>
         void RebuildMesh()
         {
-            if (!body || originalTriangles == null) return;
+            if (!bodyRenderer || originalTriangles == null) return;
             if (!hidden[Left] && !hidden[Right])
             {
-                if (body.sharedMesh == editedMesh) body.sharedMesh = originalMesh;
+                if (bodyRenderer.sharedMesh == editedMesh) bodyRenderer.sharedMesh = originalMesh;
                 return;
             }
             if (!editedMesh)
@@ -252,7 +252,7 @@ namespace ShadowTheHedgehog.Components
             editedMesh.SetTriangles(kept, 0);
             // The edited mesh is swapped in only over our own meshes, never over a mesh something
             // else has put on the renderer.
-            if (body.sharedMesh == originalMesh || body.sharedMesh == editedMesh) body.sharedMesh = editedMesh;
+            if (bodyRenderer.sharedMesh == originalMesh || bodyRenderer.sharedMesh == editedMesh) bodyRenderer.sharedMesh = editedMesh;
         }
 
         // The ring's triangles, baked in the current pose, are lifted with their
@@ -261,16 +261,16 @@ namespace ShadowTheHedgehog.Components
         Vector3 RingCenter(int side, out Mesh copy)
         {
             copy = null;
-            if (!body || !originalMesh || ringTriangles == null) return transform.position;
+            if (!bodyRenderer || !originalMesh || ringTriangles == null) return transform.position;
 
             // baked from the original mesh, then the current one is put back
             var baked = new Mesh();
-            var currentMesh = body.sharedMesh;
-            body.sharedMesh = originalMesh;
+            var currentMesh = bodyRenderer.sharedMesh;
+            bodyRenderer.sharedMesh = originalMesh;
             // Baking the original mesh keeps the ring's triangles present even when the edited
             // mesh with that ring removed is showing.
-            body.BakeMesh(baked, useScale: true);
-            body.sharedMesh = currentMesh;
+            bodyRenderer.BakeMesh(baked, useScale: true);
+            bodyRenderer.sharedMesh = currentMesh;
             var verts = baked.vertices;
             var normals = baked.normals;
             var uvs = originalMesh.uv;
@@ -282,7 +282,7 @@ namespace ShadowTheHedgehog.Components
             var copyNormals = new List<Vector3>();
             var copyUvs = new List<Vector2>();
             var copyTris = new List<int>();
-            var xf = body.transform;
+            var xf = bodyRenderer.transform;
             var sum = Vector3.zero;
             foreach (var t in tris)
                 for (int c = 0; c < 3; c++)
@@ -328,7 +328,7 @@ namespace ShadowTheHedgehog.Components
                 transform = { position = center }
             };
             ring.AddComponent<MeshFilter>().sharedMesh = mesh;
-            ring.AddComponent<MeshRenderer>().sharedMaterial = body.sharedMaterial;
+            ring.AddComponent<MeshRenderer>().sharedMaterial = bodyRenderer.sharedMaterial;
             // A minimum size of 0.05 keeps a very thin ring from getting a flat collider.
             ring.AddComponent<BoxCollider>().size = Vector3.Max(mesh.bounds.size, Vector3.one * 0.05f);
 
@@ -405,7 +405,7 @@ namespace ShadowTheHedgehog.Components
         {
             // The original mesh is put back before the edited copy is destroyed, so the renderer
             // is never left pointing at a destroyed mesh.
-            if (body && body.sharedMesh == editedMesh && originalMesh) body.sharedMesh = originalMesh;
+            if (bodyRenderer && bodyRenderer.sharedMesh == editedMesh && originalMesh) bodyRenderer.sharedMesh = originalMesh;
             if (editedMesh) Destroy(editedMesh);
         }
     }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace ShadowTheHedgehog.Components {
     public class UninhibitedAura : MonoBehaviour {
         private RoR2.CharacterModel characterModel;
-        private SkinnedMeshRenderer body;
+        private SkinnedMeshRenderer bodyRenderer;
         private GameObject root;
         private LineRenderer[] arcs;
         private float[] arcTimers;
@@ -39,14 +39,14 @@ namespace ShadowTheHedgehog.Components {
             // The first renderer with a matching vertex count wins, so a second match is ignored.
             foreach (SkinnedMeshRenderer candidate in GetComponentsInChildren<SkinnedMeshRenderer>()) {
                 if (candidate.sharedMesh && ourMesh && candidate.sharedMesh.vertexCount == ourMesh.vertexCount) {
-                    body = candidate;
+                    bodyRenderer = candidate;
                     break;
                 }
             }
             // If nothing matches, or ShadowModel.mesh is null, the first skinned renderer in the
             // hierarchy is used instead.
-            if (!body) body = GetComponentInChildren<SkinnedMeshRenderer>();
-            if (!body) return false;
+            if (!bodyRenderer) bodyRenderer = GetComponentInChildren<SkinnedMeshRenderer>();
+            if (!bodyRenderer) return false;
 
             root = new GameObject("ShadowUninhibitedAura");
             root.transform.SetParent(transform, false);
@@ -61,7 +61,7 @@ namespace ShadowTheHedgehog.Components {
             GameObject go = new GameObject("Flames");
             // Parented to the body renderer rather than root, so hiding root does not hide the
             // flames. Update switches their emission off instead.
-            go.transform.SetParent(body.transform, false);
+            go.transform.SetParent(bodyRenderer.transform, false);
             ParticleSystem ps = go.AddComponent<ParticleSystem>();
             // A new ParticleSystem can start playing at once. Stopping it first lets its modules
             // be set before Play.
@@ -85,7 +85,7 @@ namespace ShadowTheHedgehog.Components {
             ParticleSystem.ShapeModule sh = ps.shape;
             sh.enabled = true;
             sh.shapeType = ParticleSystemShapeType.SkinnedMeshRenderer;
-            sh.skinnedMeshRenderer = body;
+            sh.skinnedMeshRenderer = bodyRenderer;
             sh.meshShapeType = ParticleSystemMeshShapeType.Triangle;
             sh.normalOffset = 0.02f;
 
@@ -177,7 +177,7 @@ namespace ShadowTheHedgehog.Components {
             // Names are tried in this order, so Spine1 is preferred over Spine, and Spine over
             // Hips, whatever their order in the bone list.
             foreach (string name in new string[] { "Spine1", "Spine", "Hips" }) {
-                foreach (Transform bone in body.bones) {
+                foreach (Transform bone in bodyRenderer.bones) {
                     if (bone && bone.name == name) {
                         haloCenter = bone;
                         return haloCenter;
@@ -185,7 +185,7 @@ namespace ShadowTheHedgehog.Components {
                 }
             }
             // The result is cached even when it is a fallback, so later calls never search again.
-            haloCenter = body.rootBone ? body.rootBone : body.transform;
+            haloCenter = bodyRenderer.rootBone ? bodyRenderer.rootBone : bodyRenderer.transform;
             return haloCenter;
         }
 
@@ -270,9 +270,9 @@ namespace ShadowTheHedgehog.Components {
             }
             // Sparks that are on when the model turns invisible keep their points, but root is
             // hidden with them.
-            if (!visible || arcs == null || !body) return;
+            if (!visible || arcs == null || !bodyRenderer) return;
 
-            Bounds bounds = body.bounds;
+            Bounds bounds = bodyRenderer.bounds;
             for (int i = 0; i < arcs.Length; i++) {
                 arcTimers[i] -= Time.deltaTime;
                 if (arcTimers[i] <= 0f) {
@@ -294,7 +294,7 @@ namespace ShadowTheHedgehog.Components {
             // The lookup runs once. If a child is missing it stays null in the cached array and
             // later loops skip it.
             if (auraSystems == null) {
-                Transform flamesT = body.transform.Find("Flames");
+                Transform flamesT = bodyRenderer.transform.Find("Flames");
                 Transform haloT = HaloCenter().Find("Halo");
                 auraSystems = new ParticleSystem[] {
                     flamesT ? flamesT.GetComponent<ParticleSystem>() : null,
@@ -344,8 +344,8 @@ namespace ShadowTheHedgehog.Components {
             }
             // Reached only if Update never ran. The flames and halo are found by name instead of
             // through the cache.
-            if (body) {
-                Transform flamesT = body.transform.Find("Flames");
+            if (bodyRenderer) {
+                Transform flamesT = bodyRenderer.transform.Find("Flames");
                 if (flamesT) Destroy(flamesT.gameObject);
                 Transform haloT = HaloCenter().Find("Halo");
                 if (haloT) Destroy(haloT.gameObject);

@@ -27,17 +27,17 @@ namespace ShadowTheHedgehog.SkillStates
         {
             base.OnEnter();
 
-            duration = 0.2f;
+            duration = StaticValues.chaosControlDuration;
 
-            float distance = 25f * (isSuper ? 1.6f : 1f);
+            float distance = StaticValues.chaosControlDistance * (isSuper ? StaticValues.superChaosControlDistanceMultiplier : 1f);
             // The reference speed includes sprinting, so sprinting alone adds no distance.
-            float speedMultiplier = characterBody.baseMoveSpeed * (characterBody.isSprinting ? characterBody.sprintingSpeedMultiplier : 1f);
+            float referenceSpeed = characterBody.baseMoveSpeed * (characterBody.isSprinting ? characterBody.sprintingSpeedMultiplier : 1f);
 
-            if (speedMultiplier > 0f)
+            if (referenceSpeed > 0f)
             {
                 // Never shortens the blink. Example: moveSpeed 14 against a reference of 7 doubles
                 // the distance to 50 m.
-                distance *= Mathf.Max(1f, characterBody.moveSpeed / speedMultiplier);
+                distance *= Mathf.Max(1f, characterBody.moveSpeed / referenceSpeed);
             }
 
             speed = distance / duration;
@@ -166,7 +166,7 @@ namespace ShadowTheHedgehog.SkillStates
                 else
                 {
                     // Otherwise continue into a super boost
-                    outer.SetNextState(new ChaosControlSuperAirBoost { airBoosting = !(hovering) });
+                    outer.SetNextState(new ChaosControlSuperAirBoost { airBoosting = !hovering });
                 }
             }
             else
@@ -282,7 +282,7 @@ namespace ShadowTheHedgehog.SkillStates
         public static float Cost(BoostLogic boostLogic)
         {
             // Half the meter, capped at 50. Example: a max of 80 gives a cost of 40.
-            return Mathf.Min(100f, boostLogic.maxBoostMeter) * 0.5f;
+            return Mathf.Min(StaticValues.chaosControlBaseMeter, boostLogic.maxBoostMeter) * StaticValues.chaosControlBoostCost;
         }
 
         public static EntityState Create(GenericSkill skillSlot, bool isSuper)
